@@ -1,0 +1,45 @@
+//
+// Delegates.cs contains delegates for handling scan updates, 1ms and 1s ticks and run warnings.
+// The OneMillisecondTickEventHandler() triggers event handlers on every 1ms simulation tick while the
+// once-per-second handlers are triggered after each complete second of the simulation.
+//
+
+
+
+namespace SpikingNeuronLib
+{
+	/// <summary>
+	/// For updates during a scanning operation.
+	/// </summary>
+	/// <param name="readFileIndex">The ID of the file being examined.</param>
+	/// <param name="offset">The time (ms) offset within the current file.</param>
+	public delegate void ScanUpdateEventHandler(int readFileIndex, int offset);
+
+	/// <summary>
+	/// Receives an update from the model for each 1ms time increment during a simulation run.
+	/// </summary>
+	/// <param name="firingNeuronIndex">An integer start neuron index for a subset of neurons in the overall network to track.</param>
+	/// <param name="trackNeuron">An integer end neuron index for a subset of neurons in the overall network to track.</param>
+	public delegate void OneMillisecondTickEventHandler(int firingNeuronIndex, int trackNeuron);
+
+	/// <summary>
+	/// Receives an updated after running a complete second of evolution, before updating neuron states.
+	/// </summary>
+	/// <param name="second">Current second of the simulation.</param>
+	/// <param name="value1">First value reported for the second.</param>
+	/// <param name="value2">Second value reported for the second.</param>
+	/// <param name="value3">Third value reported for the second.</param>
+	public delegate void OneSecondTickBeforeCleanupEventHandler(int second, double value1, double value2, double value3);
+
+	/// <summary>
+	/// Receives an updated after running a complete second of evolution, after updating neuron states.
+	/// </summary>
+	/// <param name="second">Current second of the simulation.</param>
+	public delegate void OneSecondTickAfterCleanupEventHandler(int second);
+
+	/// <summary>
+	/// Receives a run-time warning.
+	/// </summary>
+	/// <param name="message">The warning message.</param>
+	public delegate void RunWarningEventHandler(string message);
+}
