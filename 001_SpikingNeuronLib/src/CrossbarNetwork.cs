@@ -1654,7 +1654,8 @@ namespace SpikingNeuronLib
         {
             using (StreamReader sr = File.OpenText(filePath))
             {
-                for (int j = 0; sr.Peek() >= 0; ++j)
+                int j;
+                for (j = 0; sr.Peek() >= 0; ++j)
                 {
                     int m;
                     for (m = 0; m < 2; ++m)
@@ -1685,9 +1686,11 @@ namespace SpikingNeuronLib
                         throw new ArgumentException(String.Format("Error in line length. Expecting {0} items on this line.", 2)); 
                     }
 
-                    // Grows the stack before the next index so the next write fits.
+                    // Grows the stack before the next index so the next write fits; the count is set first so
+                    // that the resize keeps the j + 1 entries read so far.
                     if (j + 1 >= this._N_firings_max)
                     {
+                        this._N_firings = j + 1;
                         ResizeFiringStack(_N_firings_max + 10000);
                     }
                 }

@@ -370,6 +370,39 @@ namespace SpikingNeuronLib
 		}
 
 		/// <summary>
+		/// Compares the template with a spike raster at the given time offset (ms).
+		/// </summary>
+		/// <param name="spikeRaster">The spike data as a 2D array of {neurons x ms}.</param>
+		/// <param name="offset">The time offset (ms) of the template window in the raster.</param>
+		/// <returns>One row per template event: the neuron, then one column per ms of the timespan.</returns>
+		public MatchRaster GetMatch(int[,] spikeRaster, int offset)
+		{
+			int[][] dataMatch = new int[_firingEvents.Count][];
+			int[][] templateMatch = new int[_firingEvents.Count][];
+
+			for (int e = 0; e < _firingEvents.Count; e++)
+			{
+				FiringEvent fe = _firingEvents[e];
+				dataMatch[e] = new int[1 + _timespan];
+				templateMatch[e] = new int[1 + _timespan];
+				dataMatch[e][0] = fe.NeuronIndex;
+				templateMatch[e][0] = fe.NeuronIndex;
+
+				foreach (int p in _ranges[fe])
+				{
+					templateMatch[e][1 + p] = 1;
+				}
+
+				for (int p = 0; p < _timespan; p++)
+				{
+					dataMatch[e][1 + p] = spikeRaster[fe.NeuronIndex, offset + p];
+				}
+			}
+
+			return new MatchRaster(dataMatch, templateMatch);
+		}
+
+		/// <summary>
 		/// Add a callback handler for match reporting during a scanning operation.
 		/// </summary>
 		/// <param name="matchHandler">The event handler function.</param>

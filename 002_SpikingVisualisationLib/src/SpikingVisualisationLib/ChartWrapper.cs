@@ -6,6 +6,7 @@ using System.Windows.Forms.DataVisualization.Charting;
 using Microsoft.FSharp.Core;
 using Microsoft.FSharp.Collections;
 using MSDN.FSharp.Charting;
+using ChartTypes = MSDN.FSharp.Charting.ChartTypes;
 
 namespace SpikingVisualisationLib
 {
