@@ -253,6 +253,7 @@ namespace SpikingNeuronLib
                             i = i + 1;
                         }
 
+                        raise_OnOneMillisecondTick(s, l);
                         l = l + 1;
                     } while (l < 1000);
 

@@ -174,8 +174,10 @@ namespace SpikingNeuronLib
                 lastAnchorTime = Math.Max(lastAnchorTime, t);
             }
 
+            // runs while spikes are in flight, and for the link window after the last delivery,
+            // in which a neuron that a late spike drives can still fire
             int lastFiring = 0;
-            for (int t = 0; t < 1000 && (t <= lastAnchorTime || t <= lastFiring + _maxDelay) && times.Count < qmax; t++)
+            for (int t = 0; t < 1000 && (t <= lastAnchorTime || t < lastFiring + _maxDelay + PNGLinkWindow) && times.Count < qmax; t++)
             {
                 for (int k = 0; k < anchorNeurons.Length; k++)
                 {
