@@ -211,7 +211,13 @@ namespace SpikingNeuronLib
 				{
 					while (sr.Peek() >= 0)
 					{
-						int time = StreamIO.ScanStreamForType<int>(sr);
+						// white space at the end of the file (a last newline) holds no pair
+						int? next = StreamIO.ScanStream<int>(sr);
+						if (!next.HasValue)
+						{
+							break;
+						}
+						int time = next.Value;
 						int neuronIndex = StreamIO.ScanStreamForType<int>(sr);
 
 						// Pairs with a negative time are read but dropped.
