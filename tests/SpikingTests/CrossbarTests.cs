@@ -14,6 +14,15 @@ namespace SpikingTests
             return string.Join(";", connections.Select(c => string.Format("{0} {1} {2} {3:F3}", c.PreNeuron, c.PostNeuron, c.Delay, c.Weight)));
         }
 
+        // a network of 100 neurons with 10 random connections each, run for 1 s
+        static CrossbarNetwork RunConnectedNetwork()
+        {
+            var network = new CrossbarNetwork(80, 20, 10, 1);
+            network.AddFixedConnectionList(10);
+            network.Run(1, new SingleRandomBackgroundPatternGenerator(100));
+            return network;
+        }
+
         [Fact]
         public void RunBeforeAnyConnectionThrowsUninitialized()
         {
@@ -114,9 +123,7 @@ namespace SpikingTests
         [Fact]
         public void NetworkStateRoundTripsInBothFormats()
         {
-            var network = new CrossbarNetwork(80, 20, 10, 1);
-            network.AddFixedConnectionList(10);
-            network.Run(1, new SingleRandomBackgroundPatternGenerator(100));
+            var network = RunConnectedNetwork();
             string path = Path.GetTempFileName();
             network.SaveNetworkState(path);
 
@@ -150,9 +157,7 @@ namespace SpikingTests
         [Fact]
         public void ConnectivityRoundTripAndCopies()
         {
-            var network = new CrossbarNetwork(80, 20, 10, 1);
-            network.AddFixedConnectionList(10);
-            network.Run(1, new SingleRandomBackgroundPatternGenerator(100));
+            var network = RunConnectedNetwork();
             string path = Path.GetTempFileName();
             network.SaveConnectivity(path);
 
