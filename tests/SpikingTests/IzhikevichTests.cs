@@ -14,11 +14,6 @@ namespace SpikingTests
             return new IzhikevichNetwork(80, 20, 20, 10, 1);
         }
 
-        static string TempFile()
-        {
-            return Path.GetTempFileName();
-        }
-
         [Fact]
         public void RunRaisesTicksAndStimulatedNeuronFires()
         {
@@ -65,7 +60,7 @@ namespace SpikingTests
         {
             var network = SmallNetwork();
             network.Run(1, new SingleRandomBackgroundPatternGenerator(network.TotalNeurons));
-            string path = TempFile();
+            string path = Path.GetTempFileName();
             network.SaveFiringsData(path, true);
 
             var loaded = SmallNetwork();
@@ -82,7 +77,7 @@ namespace SpikingTests
             var network = SmallNetwork();
             network.RandomizeWeights();
             network.Run(1, new SingleRandomBackgroundPatternGenerator(network.TotalNeurons));
-            string first = TempFile(), second = TempFile();
+            string first = Path.GetTempFileName(), second = Path.GetTempFileName();
             network.SaveNetworkState(first);
 
             var loaded = new IzhikevichNetwork(80, 20, 20, 10, 2);
@@ -103,7 +98,7 @@ namespace SpikingTests
         {
             var network = SmallNetwork();
             network.RandomizeWeights();
-            string post = TempFile(), weights = TempFile();
+            string post = Path.GetTempFileName(), weights = Path.GetTempFileName();
             network.SavePostData(post);
             network.SaveSynapticData(weights);
 
