@@ -63,12 +63,16 @@ namespace MSDN.FSharp.Charting
             }
         }
 
-        // the axis limits where they are set, else the range of the data
+        // the axis limits where they are set, else the range of the data with a twentieth of its
+        // span beyond each end (data of one value centred in a range of 1), so that the points at
+        // the ends are drawn whole inside the frame
         static double[] Range(double? min, double? max, IEnumerable<double> values)
         {
             var list = values.ToList();
-            double lo = min ?? (list.Count > 0 ? list.Min() : 0);
-            double hi = max ?? (list.Count > 0 ? list.Max() : 1);
+            double first = list.Count > 0 ? list.Min() : 0, last = list.Count > 0 ? list.Max() : 1;
+            double margin = list.Count == 0 ? 0 : last > first ? (last - first) / 20 : 0.5;
+            double lo = min ?? first - margin;
+            double hi = max ?? last + margin;
             return new[] { lo, hi > lo ? hi : lo + 1 };
         }
 

@@ -31,7 +31,8 @@ namespace SpikingTests
             var background = new SingleRandomBackgroundPatternGenerator(network.TotalNeurons);
             var stimulus = new Stimulus(1, "500,5");
 
-            network.Run(1, background, stimulus);
+            // the first second has no background, so that nothing delays the stimulated spike
+            network.Run(1, null, stimulus);
             network.Run(1, 3, background, stimulus);
             network.Run(1, background);
 

@@ -143,11 +143,30 @@ namespace SpikingTests
             Bitmap window = ShowAndCapture(() => SpikeProfileVisualisation.ShowSpikeRasterGroups("Raster", FSharpOption<Tuple<string, string>>.None, groups), out title);
 
             Assert.Equal("Raster", title);
-            Color first = window.GetPixel(At(2, 7, 0, 10, 0, 10).X, At(2, 7, 0, 10, 0, 10).Y);
-            Color second = window.GetPixel(At(5, 5, 0, 10, 0, 10).X, At(5, 5, 0, 10, 0, 10).Y);
+            // the data's range 0..10 with a twentieth of it beyond each end
+            Func<double, double, Point> at = (t, n) => At(t, n, -0.5, 10.5, -0.5, 10.5);
+            Color first = window.GetPixel(at(2, 7).X, at(2, 7).Y);
+            Color second = window.GetPixel(at(5, 5).X, at(5, 5).Y);
             Assert.NotEqual(Color.White.ToArgb(), first.ToArgb());
             Assert.NotEqual(Color.White.ToArgb(), second.ToArgb());
             Assert.NotEqual(first.ToArgb(), second.ToArgb());
+            AssertDotsWhole(window, first, at(0, 0), at(10, 10));
+
+            // one neuron's spike train: its row is centred in 4.5..5.5 and its times are 7.5..62.5
+            var train = new[] { new[] { 10, 30, 45, 60 }.Select(t => Tuple.Create(t, 5)) };
+            Bitmap row = ShowAndCapture(() => SpikeProfileVisualisation.ShowSpikeRasterGroups("Train", FSharpOption<Tuple<string, string>>.None, train), out title);
+            AssertDotsWhole(row, first, new[] { 10, 30, 45, 60 }.Select(t => At(t, 5, 7.5, 62.5, 4.5, 5.5)).ToArray());
+        }
+
+        // a dot drawn whole inside the frame covers at least 10 of the 5 x 5 pixels around its
+        // centre; one cut in half by the frame covers 6 at most
+        static void AssertDotsWhole(Bitmap bitmap, Color color, params Point[] dots)
+        {
+            foreach (var p in dots)
+            {
+                int covered = Enumerable.Range(-2, 5).Sum(dx => Enumerable.Range(-2, 5).Count(dy => bitmap.GetPixel(p.X + dx, p.Y + dy).ToArgb() == color.ToArgb()));
+                Assert.True(covered >= 10, "dot at " + p + " covers " + covered + " pixels");
+            }
         }
 
         [Fact]
