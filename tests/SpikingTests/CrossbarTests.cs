@@ -96,10 +96,12 @@ namespace SpikingTests
             var network = new CrossbarNetwork();
             network.AddFixedConnectionList(100);
             network.LabelEvents = true;
-            FiringEvent[] firings = null;
-            network.OnOneSecondTickBeforeCleanup += (second, rate, strong, inhibitory) => firings = network.GetFiringsData(false);
+            var firings = new List<FiringEvent>();
+            network.OnOneSecondTickBeforeCleanup += (second, rate, strong, inhibitory) => firings.AddRange(network.GetFiringsData(false));
 
-            network.Run(1, new SingleRandomBackgroundPatternGenerator(1000), new Stimulus(1, "500,5"));
+            // the first second has no background, so that nothing delays the stimulated spike
+            network.Run(1, null, new Stimulus(1, "500,5"));
+            network.Run(1, new SingleRandomBackgroundPatternGenerator(1000));
 
             Assert.Contains(firings, e => e.NeuronIndex == 5 && e.Time >= 500 && e.Time < 508 && e.Label == EventLabel.Foreground);
             Assert.Contains(firings, e => e.Label == EventLabel.Background);

@@ -60,14 +60,19 @@ namespace SpikingTests
         public void FiringsRoundTrip()
         {
             var network = SmallNetwork();
-            network.Run(1, new SingleRandomBackgroundPatternGenerator(network.TotalNeurons));
             string path = Path.GetTempFileName();
-            network.SaveFiringsData(path, true);
+            FiringEvent[] expected = null;
+            // saved before the cleanup, while the network holds the whole second
+            network.OnOneSecondTickBeforeCleanup += (second, rate, strong, inhibitory) =>
+            {
+                network.SaveFiringsData(path, true);
+                expected = network.GetFiringsData(true);
+            };
+            network.Run(1, new SingleRandomBackgroundPatternGenerator(network.TotalNeurons));
 
             var loaded = SmallNetwork();
             loaded.LoadFiringsData(path);
 
-            var expected = network.GetFiringsData(true);
             Assert.True(expected.Length > 1);
             Assert.Equal(expected, loaded.GetFiringsData(true));
         }
