@@ -110,6 +110,11 @@ namespace SpikingNeuronLib
             this._potentiationAmplitudeScale = new double[numNeurons];
             this._depressionAmplitudeScale = new double[numNeurons];
             this._depressionAmplitudeScalePrevious = new double[numNeurons];
+            for (var index = 0; index < numNeurons; index++)
+            {
+                // Without metaplasticity the scale of an earlier second is 1 as well.
+                this._depressionAmplitudeScalePrevious[index] = 1;
+            }
 
             this._inertia = 1;
             this._upperWeightLimitResistance = 20;
@@ -189,6 +194,8 @@ namespace SpikingNeuronLib
 
         protected void PrepareConnections(List<Connection> connections)
         {
+            // A connection list that fails validation leaves the network uninitialized.
+            this._initialized = false;
             var delayLists = new List<int>[this._totalNeurons, this._maxDelay];
             for (var neuron = 0; neuron < this._totalNeurons; neuron++)
             {
@@ -581,10 +588,11 @@ namespace SpikingNeuronLib
                                         {
                                             double depressionScale;
                                             // A postsynaptic spike whose timestamp falls in an
-                                            // earlier second than the current one uses the
-                                            // depression scale that was in force before the last
-                                            // per-second update.
-                                            if ((int)Math.Floor((double)(lastSpike / 1000)) < second)
+                                            // earlier second of the run than the current one uses
+                                            // the depression scale that was in force before the
+                                            // last per-second update. Timestamps count from 0 in
+                                            // each run, so the second is taken from the run start.
+                                            if ((int)Math.Floor((double)(lastSpike / 1000)) < second - startSeconds)
                                             {
                                                 depressionScale = this._depressionAmplitudeScalePrevious[postNeuron];
                                             }
@@ -1502,6 +1510,13 @@ namespace SpikingNeuronLib
                 foreach (var firing in results)
                 {
                     var msec = firing.Time;
+                    // Carried-over firings come before this second's stimulus and background data,
+                    // so they keep their label.
+                    if (msec < 0)
+                    {
+                        labeledResults.Add(firing);
+                        continue;
+                    }
                     List<FiringEvent> firingsInMSec;
                     if (firingsMap.ContainsKey(msec))
                     {
@@ -1630,7 +1645,7 @@ namespace SpikingNeuronLib
                     // These are negative valued events within the 1000 millisecond boundary of the time value
                     // of the first event generated during the most recently completed simulation cycle in each
                     // successive run.
-                    if (!includeOverflow && _firings[i].Time != -20 && _firings[i].Time < 0)
+                    if (!includeOverflow && _firings[i].Time != -this._maxDelay && _firings[i].Time < 0)
                     {
                         continue;
                     }

@@ -510,8 +510,8 @@ namespace SpikingNeuronLib
 
         /// <summary>
         /// Writes one "time neuron" pair per line, each right-aligned to width 3. Without
-        /// includeOverflow only times &gt;= 0 or exactly -20 are written, and other negative
-        /// carried-over times are left out.
+        /// includeOverflow only times &gt;= 0 or exactly -_maxDelay (row 0) are written, and other
+        /// negative carried-over times are left out.
         /// </summary>
         public override void SaveFiringsData(string filePath,
            [MarshalAs(UnmanagedType.U1)] bool includeOverflow)
@@ -520,7 +520,7 @@ namespace SpikingNeuronLib
             {
                 for (int i = 0; i < _N_firings; i++)
                 {
-                    if (includeOverflow || _firings[i, 0] == -20
+                    if (includeOverflow || _firings[i, 0] == -_maxDelay
                     || _firings[i, 0] >= 0)
                     {
                         sw.WriteLine("{0,3} {1,3}", _firings[i, 0], _firings[i, 1]);

@@ -77,7 +77,9 @@ namespace SpikingNeuronLib
             {
                 for (int j = 0; j < _numSynapses; j++)
                 {
-                    int d = delays[i][j];
+                    // a delay of d ms is listed under d - 1; a slot that CreateDelayMatrix leaves at
+                    // 0 (M not a multiple of D) takes the shortest delay
+                    int d = Math.Max(delays[i][j] - 1, 0);
                     _delays[i, d, _delays_length[i, d]++] = (short)j;
                 }
             }

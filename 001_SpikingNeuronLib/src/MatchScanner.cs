@@ -341,7 +341,11 @@ namespace SpikingNeuronLib
 		/// </summary>
 		public void Reset()
 		{
-			Initialise(_numberOfNeurons, _jitter);
+			// The data sources and templates stay; only the scan position starts again.
+			_readFileIndex = -1;
+			_writeFileIndex = -1;
+			_spikeRaster = new int[_numberOfNeurons, 2000];
+			_offset = 0;
 		}
 
 		/// <summary>
@@ -351,14 +355,15 @@ namespace SpikingNeuronLib
 		/// <param name="fileIndex">File index of data in the dictionary to export.</param>
 		public void SaveData(string filePath, int fileIndex)
 		{
-			StreamWriter sw = new StreamWriter(filePath);
-
-			foreach (FiringEvent fe in _dataDictionary[fileIndex])
+			using (StreamWriter sw = new StreamWriter(filePath))
 			{
-				sw.WriteLine(string.Format("{0} {1}", fe.Time, fe.NeuronIndex));
-			}
+				foreach (FiringEvent fe in _dataDictionary[fileIndex])
+				{
+					sw.WriteLine(string.Format("{0} {1}", fe.Time, fe.NeuronIndex));
+				}
 
-			sw.Close();
+				sw.Close();
+			}
 		}
 
 		/// <summary>
@@ -367,24 +372,25 @@ namespace SpikingNeuronLib
 		/// <param name="filePath">File Path to save to.</param>
 		public void SaveData(string filePath)
 		{
-			StreamWriter sw = new StreamWriter(filePath);
-
-			List<int> fileIndices = new List<int>(_dataDictionary.Keys);
-			fileIndices.Sort();
-			int offset = 0;
-
-			foreach (int fileIndex in fileIndices)
+			using (StreamWriter sw = new StreamWriter(filePath))
 			{
-				foreach (FiringEvent fe in _dataDictionary[fileIndex])
-				{
-					sw.WriteLine(string.Format("{0} {1}", fe.Time + offset, fe.NeuronIndex));
-				}
-				// Each data block is assumed to cover 1000 ms, so times are shifted by a block's
-				// width per index. For example, the third block's t=5 is written as 2005.
-				offset += 1000;
-			}
+				List<int> fileIndices = new List<int>(_dataDictionary.Keys);
+				fileIndices.Sort();
+				int offset = 0;
 
-			sw.Close();
+				foreach (int fileIndex in fileIndices)
+				{
+					foreach (FiringEvent fe in _dataDictionary[fileIndex])
+					{
+						sw.WriteLine(string.Format("{0} {1}", fe.Time + offset, fe.NeuronIndex));
+					}
+					// Each data block is assumed to cover 1000 ms, so times are shifted by a block's
+					// width per index. For example, the third block's t=5 is written as 2005.
+					offset += 1000;
+				}
+
+				sw.Close();
+			}
 		}
 
 		/// <summary>
@@ -492,7 +498,7 @@ namespace SpikingNeuronLib
 		{
 			int[,] spikeRaster;
 			MatchTemplate template = Templates[templateID];
-			List<FiringEvent> firingSource = GetFirings(fileIndex);
+			List<FiringEvent> firingSource = GetBlock(fileIndex);
 
 			// A single 1000 ms raster is used only when the template ends inside this file;
 			// otherwise the next file is loaded into the second half.
@@ -514,7 +520,7 @@ namespace SpikingNeuronLib
 					throw new NoDataSourceException("The pattern overlaps the following file. Add the following file before calling GetMatch().");
 				}
 
-				firingSource = GetFirings(fileIndex);
+				firingSource = GetBlock(fileIndex);
 				FillSpikeRaster(firingSource, spikeRaster, 1000);
 			}
 

@@ -122,7 +122,10 @@ namespace SpikingNeuronLib
 			int tid = _templateID;
 
 			// raise the aggregated match event
-			_matchHandler(tag, tid, uid, _matchAggregator[matchIndex].TimeIndex, _matchAggregator[matchIndex].MatchCount, sb.ToString(), coincidentFiringEvents);
+			if (_matchHandler != null)
+			{
+				_matchHandler(tag, tid, uid, _matchAggregator[matchIndex].TimeIndex, _matchAggregator[matchIndex].MatchCount, sb.ToString(), coincidentFiringEvents);
+			}
 		}
 
 

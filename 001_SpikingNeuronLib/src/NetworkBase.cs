@@ -495,8 +495,8 @@ namespace SpikingNeuronLib
                     {
                         for (idx = 0; idx < tmp; idx++)
                         {
-                            // Excitatory delays run from 0 to D-1 in blocks of M/D, not 1 to D.
-                            vect[t * tmp + idx] = t;
+                            // Excitatory delays run from 1 to D ms in blocks of M/D.
+                            vect[t * tmp + idx] = t + 1;
                         }
                     }
                 }

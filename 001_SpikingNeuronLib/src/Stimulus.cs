@@ -97,9 +97,8 @@ namespace SpikingNeuronLib
                 {
                     msecKey = item.Key;
 
-                    // Repetition adds offsets to each event time, so an event at t=10 with rate
-                    // 100 (period 10) gives times 10..1000; the copy at 1000 ends up here and
-                    // throws.
+                    // Repeats stop at the end of the second, so only a source event at 1000 ms or
+                    // later ends up here and throws.
                     if (msecKey >= 1000)
                     {
                         string
@@ -389,8 +388,8 @@ namespace SpikingNeuronLib
         {
             get
             {
-                // With a rate of zero the repeat step yields no events, so IsEmpty is true.
-                // InputPeriod on this instance divides by zero.
+                // With a rate of zero the repeat step yields no events, so IsEmpty is true and
+                // InputPeriod is 0.
                 return new Stimulus(0, new FiringEvent[0]);
             }
         }
@@ -440,8 +439,8 @@ namespace SpikingNeuronLib
             get
             {
                 // Integer division, so 1000/3 gives 333 and the repeats do not fill the second
-                // evenly.
-                return 1000 / _patternStimulationsPerSecond;
+                // evenly. A rate of zero has no period and gives 0.
+                return _patternStimulationsPerSecond == 0 ? 0 : 1000 / _patternStimulationsPerSecond;
             }
         }
 
@@ -509,9 +508,10 @@ namespace SpikingNeuronLib
                     n = item.NeuronIndex;
 
                     // go over 'patternStimulationsPerSecond' offsets of the firing event
-                    // within the current second - from 0 to 999
+                    // within the current second - from 0 to 999; the event itself is always
+                    // kept, so Init still rejects a source time of 1000 or more
                     //
-                    for (i = 0; i < 1000; i += inputPeriod)
+                    for (i = 0; i < patternStimulationsPerSecond * inputPeriod && (i == 0 || i + t < 1000); i += inputPeriod)
                     {
                         // create a new firing event with the correct offset
                         //

@@ -69,6 +69,13 @@ namespace SpikingTests
             Assert.True(plastic[0].Weight > 5.02);
             Assert.True(plastic[1].Weight < 5.0);
             Assert.Equal(new[] { 5.0, 5.0 }, run(true).Select(c => c.Weight));
+
+            // neuron 1 fires late in the first second and neuron 0's spike reaches it early in the next
+            var acrossSeconds = new CrossbarNetwork(2, 1, 5, 1);
+            acrossSeconds.PlasticityDisabled = true;
+            acrossSeconds.AddConnections(new List<Connection> { new Connection(0, 1, 1, 5.0) });
+            acrossSeconds.Run(2, null, new Stimulus(1, "2,0|995,1"));
+            Assert.True(acrossSeconds.Connections[0].Derivative < -0.05);
         }
 
         [Fact]
@@ -88,6 +95,17 @@ namespace SpikingTests
                 Assert.Equal(1 - derivative[i], potentiation[i], 10);
                 Assert.Equal(2.0, potentiation[i] + depression[i], 10);
             }
+
+            // a run that starts at second 3 depresses with the same scales as one from second 0
+            Func<int, double> derivativeFrom = start =>
+            {
+                var pair = new CrossbarNetwork(2, 1, 5, 1);
+                pair.MetaplasticityEnabled = true;
+                pair.AddConnections(new List<Connection> { new Connection(0, 1, 1, 5.0) });
+                pair.Run(start, start + 2, null, new Stimulus(1, "100,1|110,0"));
+                return pair.Connections[0].Derivative;
+            };
+            Assert.Equal(derivativeFrom(0), derivativeFrom(3));
         }
 
         [Fact]

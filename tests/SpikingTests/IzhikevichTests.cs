@@ -256,11 +256,12 @@ namespace SpikingTests
         public void CreateDelayMatrixSpreadsExcitatoryDelaysAndGivesInhibitoryOne()
         {
             int[][] delays = NetworkBase.CreateDelayMatrix(100, 20, 2, 1);
-            Assert.Equal(Enumerable.Range(0, 100).Select(j => j / 5), delays[0]);
+            Assert.Equal(Enumerable.Range(0, 100).Select(j => j / 5 + 1), delays[0]);
             Assert.All(delays[2], d => Assert.Equal(1, d));
 
             int[][] uneven = NetworkBase.CreateDelayMatrix(50, 20, 1, 0);
-            Assert.Equal(Enumerable.Range(0, 40).Select(j => j / 2).Concat(Enumerable.Repeat(0, 10)), uneven[0]);
+            Assert.Equal(Enumerable.Range(0, 40).Select(j => j / 2 + 1).Concat(Enumerable.Repeat(0, 10)), uneven[0]);
+            new IzhikevichNetwork(80, 20, 15, 10, 1).Run(1, null);
         }
     }
 }

@@ -53,8 +53,10 @@ namespace SpikingTests
             }
             var updates = new List<int>();
 
-            AssertPlantedMatches(Scan(scanner, updates));
+            List<MatchResult> results = Scan(scanner, updates);
+            AssertPlantedMatches(results);
             Assert.Equal(new[] { 10, 11, 12 }, updates);
+            Assert.Equal(3, scanner.ScoreMatch(scanner.GetMatch(results[1])));
             Assert.Equal(11, scanner.GetNextFileIndex(10));
             Assert.Equal(-1, scanner.GetNextFileIndex(12));
             Assert.Equal(11, scanner.GetPreviousFileIndex(12));
@@ -92,6 +94,12 @@ namespace SpikingTests
 
             var last = new MatchResult("tag", 0, -1, 12, 995, 3, "111", null);
             Assert.Throws<NoDataSourceException>(() => scanner.GetMatch(last));
+
+            // a reset scanner keeps its files and templates and scans them again
+            results.Clear();
+            scanner.Reset();
+            Assert.Equal(2, scanner.Match("tag"));
+            AssertPlantedMatches(results);
         }
 
         [Fact]

@@ -106,10 +106,13 @@ namespace SpikingTests
             Assert.False(stimulus.IsEmpty);
 
             Assert.True(Stimulus.Empty.IsEmpty);
+            Assert.Equal(0, Stimulus.Empty.InputPeriod);
             Assert.True(new Stimulus(3, "").IsEmpty);
 
-            // a copy at 10 + 99 * 10 = 1000 falls outside the second
-            Assert.Throws<IndexOutOfRangeException>(() => new Stimulus(100, "10,1"));
+            // repeats end with the second and number at most the rate
+            Assert.Equal(Enumerable.Range(1, 99).Select(k => k * 10), new Stimulus(100, "10,1").AsPattern.EventList.Select(e => e.Time));
+            Assert.Equal(Enumerable.Range(0, 333).Select(k => k * 3 + 1), new Stimulus(333, "1,1").AsPattern.EventList.Select(e => e.Time));
+            Assert.Throws<IndexOutOfRangeException>(() => new Stimulus(1, "1000,1"));
         }
 
         [Fact]
