@@ -110,11 +110,6 @@ namespace SpikingNeuronLib
             this._potentiationAmplitudeScale = new double[numNeurons];
             this._depressionAmplitudeScale = new double[numNeurons];
             this._depressionAmplitudeScalePrevious = new double[numNeurons];
-            for (var index = 0; index < numNeurons; index++)
-            {
-                // Without metaplasticity the scale of an earlier second is 1 as well.
-                this._depressionAmplitudeScalePrevious[index] = 1;
-            }
 
             this._inertia = 1;
             this._upperWeightLimitResistance = 20;
@@ -128,6 +123,8 @@ namespace SpikingNeuronLib
                 // -1 marks a neuron that has not fired, and the plasticity code skips such
                 // neurons.
                 this._lastSpikeTime[index] = -1;
+                // Without metaplasticity the scale of an earlier second is 1 as well.
+                this._depressionAmplitudeScalePrevious[index] = 1;
             }
 
             numNeurons = this._totalNeurons;
