@@ -261,6 +261,7 @@ namespace SpikingTests
 
             int[][] uneven = NetworkBase.CreateDelayMatrix(50, 20, 1, 0);
             Assert.Equal(Enumerable.Range(0, 40).Select(j => j / 2 + 1).Concat(Enumerable.Repeat(0, 10)), uneven[0]);
+            // a network built from these delays, the longest D ms, runs
             new IzhikevichNetwork(80, 20, 15, 10, 1).Run(1, null);
         }
     }
