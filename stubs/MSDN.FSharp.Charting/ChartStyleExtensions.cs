@@ -13,22 +13,6 @@ namespace MSDN.FSharp.Charting
 {
     public class ChartStyleExtensions
     {
-        /// <summary>
-        /// Accessor through which the axis settings are reached.
-        /// </summary>
-        public static ChartStyleExtensions __n1eefa7db89659e9dfcba2984()
-        {
-            return new ChartStyleExtensions();
-        }
-
-        /// <summary>
-        /// Accessor through which the series settings are reached.
-        /// </summary>
-        public static ChartStyleExtensions __nc6a85fc5391294a1d2a38806()
-        {
-            return new ChartStyleExtensions();
-        }
-
         static FSharpFunc<T, T> Apply<T>(Action<T> setting) where T : GenericChart
         {
             return FSharpFunc<T, T>.FromConverter(chart => { setting(chart); return chart; });

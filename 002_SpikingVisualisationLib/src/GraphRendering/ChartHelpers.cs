@@ -154,16 +154,16 @@ namespace GraphRendering
             vLine.Name = labelFunc.Invoke("V");
             // V is drawn green on the primary axis and U blue on the secondary axis, so each has
             // its own scale.
-            FastLineChart vStyled = ChartStyleExtensions.__nc6a85fc5391294a1d2a38806().Style<FastLineChart>(FSharpOption<Color>.Some(Color.Green), (FSharpOption<Color>) null, FSharpOption<int>.Some(1)).Invoke(vLine);
+            FastLineChart vStyled = new ChartStyleExtensions().Style<FastLineChart>(FSharpOption<Color>.Some(Color.Green), (FSharpOption<Color>) null, FSharpOption<int>.Some(1)).Invoke(vLine);
             FastLineChart uLine = FSharpChart.FastLine<double>((IEnumerable<double>) uValues);
             uLine.Name = labelFunc.Invoke("U");
-            FastLineChart uStyled = ChartStyleExtensions.__nc6a85fc5391294a1d2a38806().Style<FastLineChart>(FSharpOption<Color>.Some(Color.Blue), (FSharpOption<Color>) null, FSharpOption<int>.Some(1)).Invoke(uLine);
-            CombinedChart combinedChart = FSharpChart.Combine((IEnumerable<GenericChart>) FSharpList<GenericChart>.Cons((GenericChart) vStyled, FSharpList<GenericChart>.Cons((GenericChart) ChartStyleExtensions.__nc6a85fc5391294a1d2a38806().AxisType<FastLineChart>(FSharpOption<AxisType>.Some(AxisType.Secondary), (FSharpOption<AxisType>) null).Invoke(uStyled), FSharpList<GenericChart>.Empty)));
+            FastLineChart uStyled = new ChartStyleExtensions().Style<FastLineChart>(FSharpOption<Color>.Some(Color.Blue), (FSharpOption<Color>) null, FSharpOption<int>.Some(1)).Invoke(uLine);
+            CombinedChart combinedChart = FSharpChart.Combine((IEnumerable<GenericChart>) FSharpList<GenericChart>.Cons((GenericChart) vStyled, FSharpList<GenericChart>.Cons((GenericChart) new ChartStyleExtensions().AxisType<FastLineChart>(FSharpOption<AxisType>.Some(AxisType.Secondary), (FSharpOption<AxisType>) null).Invoke(uStyled), FSharpList<GenericChart>.Empty)));
             // The primary Y axis is fixed to span -100 to 40 for every row, so charts from
             // different neurons can be compared. Points outside that span are not rescaled.
-            CombinedChart combinedChart1 = ChartStyleExtensions.__n1eefa7db89659e9dfcba2984().AxisY<CombinedChart>((FSharpOption<AxisEnabled>) null, (FSharpOption<LabelStyle>) null, (FSharpOption<bool>) null, FSharpOption<double>.Some(40.0), FSharpOption<double>.Some(-100.0), (FSharpOption<Grid>) null, (FSharpOption<Grid>) null, (FSharpOption<TickMark>) null, (FSharpOption<TickMark>) null, (FSharpOption<string>) null, (FSharpOption<string>) null, (FSharpOption<StringAlignment>) null, (FSharpOption<Font>) null, (FSharpOption<Color>) null, (FSharpOption<string>) null).Invoke(combinedChart);
+            CombinedChart combinedChart1 = new ChartStyleExtensions().AxisY<CombinedChart>((FSharpOption<AxisEnabled>) null, (FSharpOption<LabelStyle>) null, (FSharpOption<bool>) null, FSharpOption<double>.Some(40.0), FSharpOption<double>.Some(-100.0), (FSharpOption<Grid>) null, (FSharpOption<Grid>) null, (FSharpOption<TickMark>) null, (FSharpOption<TickMark>) null, (FSharpOption<string>) null, (FSharpOption<string>) null, (FSharpOption<StringAlignment>) null, (FSharpOption<Font>) null, (FSharpOption<Color>) null, (FSharpOption<string>) null).Invoke(combinedChart);
             // The secondary axis for U is fixed to span -20 to 0.
-            chart = ChartStyleExtensions.__n1eefa7db89659e9dfcba2984().AxisY2<CombinedChart>((FSharpOption<AxisEnabled>) null, (FSharpOption<LabelStyle>) null, (FSharpOption<bool>) null, FSharpOption<double>.Some(0.0), FSharpOption<double>.Some(-20.0), (FSharpOption<Grid>) null, (FSharpOption<Grid>) null, (FSharpOption<TickMark>) null, (FSharpOption<TickMark>) null, (FSharpOption<string>) null, (FSharpOption<string>) null, (FSharpOption<StringAlignment>) null, (FSharpOption<Font>) null, (FSharpOption<Color>) null, (FSharpOption<string>) null).Invoke(combinedChart1);
+            chart = new ChartStyleExtensions().AxisY2<CombinedChart>((FSharpOption<AxisEnabled>) null, (FSharpOption<LabelStyle>) null, (FSharpOption<bool>) null, FSharpOption<double>.Some(0.0), FSharpOption<double>.Some(-20.0), (FSharpOption<Grid>) null, (FSharpOption<Grid>) null, (FSharpOption<TickMark>) null, (FSharpOption<TickMark>) null, (FSharpOption<string>) null, (FSharpOption<string>) null, (FSharpOption<StringAlignment>) null, (FSharpOption<Font>) null, (FSharpOption<Color>) null, (FSharpOption<string>) null).Invoke(combinedChart1);
           }
           catch (NullReferenceException)
           {
@@ -310,11 +310,11 @@ namespace GraphRendering
             derivativesLine.Name = labelFunc.Invoke("derivatives");
             // Derivatives are drawn green on the primary axis and weights blue on the secondary
             // axis. Neither axis range is fixed here, so each chart scales to its own data.
-            FastLineChart derivativesStyled = ChartStyleExtensions.__nc6a85fc5391294a1d2a38806().Style<FastLineChart>(FSharpOption<Color>.Some(Color.Green), (FSharpOption<Color>) null, FSharpOption<int>.Some(1)).Invoke(derivativesLine);
+            FastLineChart derivativesStyled = new ChartStyleExtensions().Style<FastLineChart>(FSharpOption<Color>.Some(Color.Green), (FSharpOption<Color>) null, FSharpOption<int>.Some(1)).Invoke(derivativesLine);
             FastLineChart weightsLine = FSharpChart.FastLine<double>((IEnumerable<double>) weightValues);
             weightsLine.Name = labelFunc.Invoke("weights");
-            FastLineChart weightsStyled = ChartStyleExtensions.__nc6a85fc5391294a1d2a38806().Style<FastLineChart>(FSharpOption<Color>.Some(Color.Blue), (FSharpOption<Color>) null, FSharpOption<int>.Some(1)).Invoke(weightsLine);
-            chart = FSharpChart.Combine((IEnumerable<GenericChart>) FSharpList<GenericChart>.Cons((GenericChart) derivativesStyled, FSharpList<GenericChart>.Cons((GenericChart) ChartStyleExtensions.__nc6a85fc5391294a1d2a38806().AxisType<FastLineChart>(FSharpOption<AxisType>.Some(AxisType.Secondary), (FSharpOption<AxisType>) null).Invoke(weightsStyled), FSharpList<GenericChart>.Empty)));
+            FastLineChart weightsStyled = new ChartStyleExtensions().Style<FastLineChart>(FSharpOption<Color>.Some(Color.Blue), (FSharpOption<Color>) null, FSharpOption<int>.Some(1)).Invoke(weightsLine);
+            chart = FSharpChart.Combine((IEnumerable<GenericChart>) FSharpList<GenericChart>.Cons((GenericChart) derivativesStyled, FSharpList<GenericChart>.Cons((GenericChart) new ChartStyleExtensions().AxisType<FastLineChart>(FSharpOption<AxisType>.Some(AxisType.Secondary), (FSharpOption<AxisType>) null).Invoke(weightsStyled), FSharpList<GenericChart>.Empty)));
           }
           catch (NullReferenceException)
           {

@@ -526,7 +526,7 @@ namespace GraphRendering
                 MSDN.FSharp.Charting.ChartTypes.FastLineChart chart = MSDN.FSharp.Charting.FSharpChart.FastLine<int, int>((IEnumerable<Tuple<int, int>>)line);
 
                 // Style arguments are line color green, no set border color, and a width of 1.
-                styledChart = MSDN.FSharp.Charting.ChartStyleExtensions.__nc6a85fc5391294a1d2a38806().Style<MSDN.FSharp.Charting.ChartTypes.FastLineChart>
+                styledChart = new MSDN.FSharp.Charting.ChartStyleExtensions().Style<MSDN.FSharp.Charting.ChartTypes.FastLineChart>
                               (
                                  FSharpOption<System.Drawing.Color>.Some(System.Drawing.Color.Green),
                                  FSharpOption<System.Drawing.Color>.None,
@@ -535,7 +535,7 @@ namespace GraphRendering
 
                 // Marker arguments set red circles and leave size, step, border color and border
                 // width at the library defaults.
-                return MSDN.FSharp.Charting.ChartStyleExtensions.__nc6a85fc5391294a1d2a38806().Marker<MSDN.FSharp.Charting.ChartTypes.FastLineChart>
+                return new MSDN.FSharp.Charting.ChartStyleExtensions().Marker<MSDN.FSharp.Charting.ChartTypes.FastLineChart>
                           (
                              FSharpOption<System.Drawing.Color>.Some(System.Drawing.Color.Red),
                              FSharpOption<int>.None,
@@ -559,14 +559,14 @@ namespace GraphRendering
                 MSDN.FSharp.Charting.ChartTypes.FastLineChart styledChart;
                 MSDN.FSharp.Charting.ChartTypes.FastLineChart chart = MSDN.FSharp.Charting.FSharpChart.FastLine<int, int>((IEnumerable<Tuple<int, int>>)line);
                 
-                styledChart = MSDN.FSharp.Charting.ChartStyleExtensions.__nc6a85fc5391294a1d2a38806().Style<MSDN.FSharp.Charting.ChartTypes.FastLineChart>
+                styledChart = new MSDN.FSharp.Charting.ChartStyleExtensions().Style<MSDN.FSharp.Charting.ChartTypes.FastLineChart>
                               (
                                  FSharpOption<System.Drawing.Color>.Some(System.Drawing.Color.Green),
                                  FSharpOption<System.Drawing.Color>.None,
                                  FSharpOption<int>.Some(1)
                               ).Invoke(chart);
 
-                return MSDN.FSharp.Charting.ChartStyleExtensions.__nc6a85fc5391294a1d2a38806().Marker<MSDN.FSharp.Charting.ChartTypes.FastLineChart>
+                return new MSDN.FSharp.Charting.ChartStyleExtensions().Marker<MSDN.FSharp.Charting.ChartTypes.FastLineChart>
                           (
                              FSharpOption<System.Drawing.Color>.Some(System.Drawing.Color.Red),
                              FSharpOption<int>.None,

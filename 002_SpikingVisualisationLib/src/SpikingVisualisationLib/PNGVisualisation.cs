@@ -45,17 +45,17 @@ namespace SpikingVisualisationLib
 			var combined = FSharpChart.Combine(SeqModule.Map<FSharpList<Tuple<int, int>>, GenericChart>(new GraphBuilders.PlotRedMarkedLine(), links));
 			// Limits come from the caller, not the data, so all lines share one frame. The maximum
 			// is passed before the minimum.
-			var withXRange = ChartStyleExtensions.__n1eefa7db89659e9dfcba2984().AxisX<CombinedChart>(null, null, null, FSharpOption<double>.Some(maxX), FSharpOption<double>.Some(minX), null, null, null, null, null, null, null, null, null, null).Invoke(combined);
+			var withXRange = new ChartStyleExtensions().AxisX<CombinedChart>(null, null, null, FSharpOption<double>.Some(maxX), FSharpOption<double>.Some(minX), null, null, null, null, null, null, null, null, null, null).Invoke(combined);
 			// The Y styling must wrap withXRange, not combined, to keep the X limits.
-			var withYRange = ChartStyleExtensions.__n1eefa7db89659e9dfcba2984().AxisY<CombinedChart>(null, null, null, FSharpOption<double>.Some(maxY), FSharpOption<double>.Some(minY), null, null, null, null, null, null, null, null, null, null).Invoke(withXRange);
+			var withYRange = new ChartStyleExtensions().AxisY<CombinedChart>(null, null, null, FSharpOption<double>.Some(maxY), FSharpOption<double>.Some(minY), null, null, null, null, null, null, null, null, null, null).Invoke(withXRange);
 			return ChartWrapper.ShowChart("Events", savePath, withYRange);
 		}
 
 		internal static void SaveGraphImpl(FSharpOption<Tuple<string, string>> savePath, int minX, int maxX, int minY, int maxY, IEnumerable<FSharpList<Tuple<int, int>>> links)
 		{
 			var combined = FSharpChart.Combine(SeqModule.Map<FSharpList<Tuple<int, int>>, GenericChart>(new GraphBuilders.PlotRedMarkedLineAlt(), links));
-			var withXRange = ChartStyleExtensions.__n1eefa7db89659e9dfcba2984().AxisX<CombinedChart>(null, null, null, FSharpOption<double>.Some(maxX), FSharpOption<double>.Some(minX), null, null, null, null, null, null, null, null, null, null).Invoke(combined);
-			var withYRange = ChartStyleExtensions.__n1eefa7db89659e9dfcba2984().AxisY<CombinedChart>(null, null, null, FSharpOption<double>.Some(maxY), FSharpOption<double>.Some(minY), null, null, null, null, null, null, null, null, null, null).Invoke(withXRange);
+			var withXRange = new ChartStyleExtensions().AxisX<CombinedChart>(null, null, null, FSharpOption<double>.Some(maxX), FSharpOption<double>.Some(minX), null, null, null, null, null, null, null, null, null, null).Invoke(combined);
+			var withYRange = new ChartStyleExtensions().AxisY<CombinedChart>(null, null, null, FSharpOption<double>.Some(maxY), FSharpOption<double>.Some(minY), null, null, null, null, null, null, null, null, null, null).Invoke(withXRange);
 			ChartWrapper.SaveChart(savePath, withYRange);
 		}
 	}
