@@ -80,7 +80,6 @@ namespace SpikingNeuronLib
                 s = startSeconds;
                 while (s < endSeconds)
                 {
-                    double ep;
                     int i;
 
                     if (inputPattern != null)
@@ -130,14 +129,14 @@ namespace SpikingNeuronLib
                                 int j = 0;
                                 while (j < _N_pre[i])
                                 {
-                                    int rf = _I_pre[i, j];
+                                    int source = _I_pre[i, j];
                                     // Potentiation: each incoming synapse gains the source's trace
                                     // one ms before its spike arrived, at column _maxDelay + l -
                                     // delay - 1, which falls in the previous second's tail when l
                                     // is small.
-                                    ArrayRef rh = (ArrayRef)_sd_pre[i, j];
-                                    int qf = l - _D_pre[i, j];
-                                    _sd[rh.X, rh.Y] += _LTP[rf, _maxDelay + qf - 1];
+                                    ArrayRef synapse = (ArrayRef)_sd_pre[i, j];
+                                    int sendTime = l - _D_pre[i, j];
+                                    _sd[synapse.X, synapse.Y] += _LTP[source, _maxDelay + sendTime - 1];
                                     j = j + 1;
                                 }
                                 _firings[_N_firings, 0] = l;
@@ -159,26 +158,25 @@ namespace SpikingNeuronLib
                         // subtract recent spikes
                         //
                         int m = _N_firings - 1;
-                        // Walks back over spikes younger than _maxDelay ms. lf becomes the time
+                        // Walks back over spikes younger than _maxDelay ms. age is the time
                         // since each spike, so the synapses listed under that delay deliver now.
                         while (l - _firings[m, 0] < _maxDelay)
                         {
-                            int lf = _firings[m, 0], kf = _firings[m, 1];
+                            int age = l - _firings[m, 0], pre = _firings[m, 1];
                             int j = 0;
-                            lf = l - lf;
-                            while (j < _delays_length[kf, lf])
+                            while (j < _delays_length[pre, age])
                             {
-                                int sf = _delays[kf, lf, j];
-                                int ff = _post[kf, sf];
+                                int synapse = _delays[pre, age, j];
+                                int post = _post[pre, synapse];
 
-                                I[ff] += _s[kf, sf];
+                                I[post] += _s[pre, synapse];
 
                                 // Only excitatory sources are depressed: a spike that arrives
                                 // after its target fired lowers the weight by the target's LTD
                                 // trace.
-                                if (kf < _numExcitatoryNeurons)
+                                if (pre < _numExcitatoryNeurons)
                                 {
-                                    _sd[kf, sf] -= _LTD[ff];
+                                    _sd[pre, synapse] -= _LTD[post];
                                 }
                                 j = j + 1;
                             }
@@ -188,27 +186,24 @@ namespace SpikingNeuronLib
                         //
                         // add stimulus firings
                         //
-                        int[][] sp = _stimulusFiringData;
-                        if (sp != null)
+                        if (_stimulusFiringData != null)
                         {
-                            int[] fp = sp[l];
-                            if (fp != null)
+                            int[] stimulated = _stimulusFiringData[l];
+                            if (stimulated != null)
                             {
-                                int[] ap = fp;
-                                for (int n = 0; n < ap.Length; n++)
+                                for (int n = 0; n < stimulated.Length; n++)
                                 {
-                                    int ky = ap[n];
-                                    double ns = 0;
-                                    _u[ky] = -13;
+                                    int neuron = stimulated[n];
+                                    _u[neuron] = -13;
 
                                     // see if the stimulus will create a spike in this cycle
-                                    double v = _v[ky];
-                                    ns = I[ky];
-                                    ep = (v * 0.04 + 5) * v + 140 - _u[ky] + ns;
-                                    if (ep < 20)
+                                    double v = _v[neuron];
+                                    double current = I[neuron];
+                                    double increment = (v * 0.04 + 5) * v + 140 - _u[neuron] + current;
+                                    if (increment < 20)
                                     {
                                         // set input for border calculating:
-                                        I[ky] = 20 - ep + ns;
+                                        I[neuron] = 20 - increment + current;
                                     }
                                 }
                             }
@@ -217,18 +212,16 @@ namespace SpikingNeuronLib
                         //
                         // add background firings
                         //
-                        sp = _backgroundFiringData;
-                        if (sp != null)
+                        if (_backgroundFiringData != null)
                         {
-                            int[] fp = sp[l];
-                            if (fp != null)
+                            int[] stimulated = _backgroundFiringData[l];
+                            if (stimulated != null)
                             {
-                                int[] ap = fp;
-                                for (int n = 0; n < ap.Length; n++)
+                                for (int n = 0; n < stimulated.Length; n++)
                                 {
-                                    int ky = ap[n];
+                                    int neuron = stimulated[n];
 
-                                    I[ky] = I[ky] + 20;
+                                    I[neuron] = I[neuron] + 20;
                                 }
                             }
                         }
@@ -274,16 +267,13 @@ namespace SpikingNeuronLib
                         i = i + 1;
                     }
 
-                    double _m;
-                    int tm = _numExcitatoryNeurons;
                     // This is excitatory spikes per excitatory neuron this second, i.e. the mean
                     // rate in Hz: 4000 spikes over 800 neurons gives 5. With no neurons the double
                     // division yields NaN or infinity rather than an exception.
-                    _m = (double)N / tm;
+                    double excitatoryRate = (double)N / _numExcitatoryNeurons;
 
-                    int Nsyn = 0;
-                    tm = _numExcitatoryNeurons;
-                    for (int j = 0; j < tm; j++)
+                    int strongSynapses = 0;
+                    for (int j = 0; j < _numExcitatoryNeurons; j++)
                     {
                         for (int k = 0; k < _numSynapses; k++)
                         {
@@ -291,33 +281,33 @@ namespace SpikingNeuronLib
                             // weight. The percentage divides by all excitatory synapses, including
                             // those onto inhibitory neurons, so 8000 strong synapses out of 800 x
                             // 100 gives 10.
-                            if (_s[j, k] > Module1.MaxSynapticWeight * 0.9
+                            if (_s[j, k] > IzhikevichSettings.MaxSynapticWeight * 0.9
                                 && _post[j, k] < _numExcitatoryNeurons)
                             {
-                                Nsyn += 1;
+                                strongSynapses += 1;
                             }
                         }
                     }
 
-                    double pct_strong_syn = Nsyn * 100.0 / _numExcitatoryNeurons / _numSynapses;
+                    double strongSynapsesPercent = strongSynapses * 100.0 / _numExcitatoryNeurons / _numSynapses;
 
                     // probability of an inhibitory neuron to fire
-                    int Mfiring = 0;
+                    int inhibitoryFirings = 0;
                     i = 1;
                     while (i < _N_firings)
                     {
                         if (_firings[i, 0] >= 0
                             && _firings[i, 1] >= _numExcitatoryNeurons)
                         {
-                            Mfiring += 1;
+                            inhibitoryFirings += 1;
                         }
                         i = i + 1;
                     }
 
                     // Handlers run before the windows shift, so they still see this second's times
                     // 0-999 in _firings.
-                    raise_OnOneSecondTickBeforeCleanup(s, _m, pct_strong_syn,
-                            (double)Mfiring / _numInhibitoryNeurons);
+                    raise_OnOneSecondTickBeforeCleanup(s, excitatoryRate, strongSynapsesPercent,
+                            (double)inhibitoryFirings / _numInhibitoryNeurons);
 
                     if (backgroundPattern != null)
                     {
@@ -342,54 +332,54 @@ namespace SpikingNeuronLib
                         i = i + 1;
                     }
 
-                    int j1 = _N_firings - 1;
+                    int cutoff = _N_firings - 1;
                     // Backs up to the last spike at least _maxDelay ms before the end of the
                     // second. Only later spikes can still deliver, and only those are kept.
-                    while (1000 - _firings[j1, 0] < _maxDelay)
+                    while (1000 - _firings[cutoff, 0] < _maxDelay)
                     {
-                        j1 = j1 - 1;
+                        cutoff = cutoff - 1;
                     }
 
                     //
                     // Move firing time window to the left
                     //
-                    int j2 = 1; // start to move from the index 1 (there's no beginning record in 0)
+                    int row = 1; // start to move from the index 1 (there's no beginning record in 0)
                     // Kept rows move to row 1 onward with 1000 subtracted, so their times become
-                    // negative. With _N_firings = 50 and j1 = 45, rows 46-49 become rows 1-4 and
+                    // negative. With _N_firings = 50 and cutoff = 45, rows 46-49 become rows 1-4 and
                     // the count becomes 5.
-                    while (j2 < (_N_firings - j1))
+                    while (row < (_N_firings - cutoff))
                     {
-                        _firings[j2, 0] = _firings[j1 + j2, 0] - 1000;
-                        _firings[j2, 1] = _firings[j1 + j2, 1];
-                        j2 = j2 + 1;
+                        _firings[row, 0] = _firings[cutoff + row, 0] - 1000;
+                        _firings[row, 1] = _firings[cutoff + row, 1];
+                        row = row + 1;
                     }
 
-                    _N_firings = _N_firings - j1;
+                    _N_firings = _N_firings - cutoff;
 
                     // Only excitatory weights change here; inhibitory weights stay fixed. _sd
                     // first decays by 10%, then each weight gains it plus a fixed 0.01, clamped to
                     // [0, MaxSynapticWeight]. For example, _sd = 0.1 adds 0.09 + 0.01 = 0.1.
-                    int rru = 0;
-                    while (rru < _numExcitatoryNeurons)
+                    int neuronIndex = 0;
+                    while (neuronIndex < _numExcitatoryNeurons)
                     {
-                        int rrv = 0;
-                        while (rrv < _numSynapses)
+                        int synapseIndex = 0;
+                        while (synapseIndex < _numSynapses)
                         {
-                            _sd[rru, rrv] *= 0.9;
-                            double deltaw = _sd[rru, rrv] + 0.01;
+                            _sd[neuronIndex, synapseIndex] *= 0.9;
+                            double deltaw = _sd[neuronIndex, synapseIndex] + 0.01;
 
-                            _s[rru, rrv] = _s[rru, rrv] + deltaw;
-                            if (_s[rru, rrv] > Module1.MaxSynapticWeight)
+                            _s[neuronIndex, synapseIndex] = _s[neuronIndex, synapseIndex] + deltaw;
+                            if (_s[neuronIndex, synapseIndex] > IzhikevichSettings.MaxSynapticWeight)
                             {
-                                _s[rru, rrv] = Module1.MaxSynapticWeight;
+                                _s[neuronIndex, synapseIndex] = IzhikevichSettings.MaxSynapticWeight;
                             }
-                            if (_s[rru, rrv] < 0.0)
+                            if (_s[neuronIndex, synapseIndex] < 0.0)
                             {
-                                _s[rru, rrv] = 0.0;
+                                _s[neuronIndex, synapseIndex] = 0.0;
                             }
-                            rrv = rrv + 1;
+                            synapseIndex = synapseIndex + 1;
                         }
-                        rru = rru + 1;
+                        neuronIndex = neuronIndex + 1;
                     }
 
                     raise_OnOneSecondTickAfterCleanup(s);
@@ -492,9 +482,8 @@ namespace SpikingNeuronLib
         public IzhikevichNetwork(int numExcitatory, int numInhibitory,
                 int numSynapses, int maxDelay)
         {
-            uint seed;
             // The seed is the low 32 bits of the current UTC file time.
-            seed = (uint)DateTime.Now.ToFileTimeUtc();
+            uint seed = (uint)DateTime.Now.ToFileTimeUtc();
 
             Init(numExcitatory, numInhibitory, numSynapses, maxDelay, seed);
         }
@@ -625,13 +614,7 @@ namespace SpikingNeuronLib
             {
                 if (includeOverflow || _firings[i, 0] >= 0)
                 {
-                    int neuronIndex = _firings[i, 1];
-                    int time = _firings[i, 0];
-                    FiringEvent fe = new FiringEvent();
-                    fe.Time = time;
-                    fe.NeuronIndex = neuronIndex;
-                    fe.Label = EventLabel.Unspecified;
-                    firingEvents.Add(fe);
+                    firingEvents.Add(new FiringEvent { Time = _firings[i, 0], NeuronIndex = _firings[i, 1], Label = EventLabel.Unspecified });
                 }
             }
 
@@ -650,8 +633,7 @@ namespace SpikingNeuronLib
                 {
                     for (int j = 0; j < _numSynapses; j++)
                     {
-                        int item = _post[i, j];
-                        sw.Write(item.ToString());
+                        sw.Write(_post[i, j]);
                         if (j < _numSynapses - 1)
                         {
                             sw.Write(" ");
@@ -755,27 +737,26 @@ namespace SpikingNeuronLib
         /// </summary>
         public void RandomizeWeights(int range)
         {
-            Random rand;
             // Calls that read the same clock value get the same seed and so the same weights.
-            rand = new Random((int)DateTime.Now.ToFileTimeUtc());
+            Random rand = new Random((int)DateTime.Now.ToFileTimeUtc());
 
             // excitatory neurons:
             for (int i = 0; i < _numExcitatoryNeurons; i++)
             {
                 for (int j = 0; j < _numSynapses; j++)
                 {
-                    double sing;
+                    double sign;
 
                     if (rand.NextDouble() > .5)
                     {
-                        sing = -1;
+                        sign = -1;
                     }
                     else
                     {
-                        sing = 1;
+                        sign = 1;
                     }
-                    double randomValue = rand.NextDouble() * (range + 0.0);
-                    _s[i, j] = sing * randomValue + 6.0;
+                    double randomValue = rand.NextDouble() * range;
+                    _s[i, j] = sign * randomValue + 6.0;
                 }
             }
 
@@ -784,18 +765,18 @@ namespace SpikingNeuronLib
             {
                 for (int j = 0; j < _numSynapses; j++)
                 {
-                    double sing;
+                    double sign;
 
                     if (rand.NextDouble() > .5)
                     {
-                        sing = -1;
+                        sign = -1;
                     }
                     else
                     {
-                        sing = 1;
+                        sign = 1;
                     }
-                    double randomValue = rand.NextDouble() * (range + 0.0);
-                    _s[i, j] = sing * randomValue - 5.0;
+                    double randomValue = rand.NextDouble() * range;
+                    _s[i, j] = sign * randomValue - 5.0;
                 }
             }
         }
@@ -805,8 +786,7 @@ namespace SpikingNeuronLib
         /// </summary>
         public void RandomizeWeights()
         {
-            Random rand;
-            rand = new Random((int)DateTime.Now.ToFileTimeUtc());
+            Random rand = new Random((int)DateTime.Now.ToFileTimeUtc());
             for (int i = 0; i < _numExcitatoryNeurons; i++)
             {
                 for (int j = 0; j < _numSynapses; j++)
@@ -830,8 +810,7 @@ namespace SpikingNeuronLib
         public double[] GetLTPAmplitudes(int neuronIndex)
         {
             int length = _maxDelay + 1001;
-            double[] ret;
-            ret = new double[length];
+            double[] ret = new double[length];
             int j = 0;
             for (int i = _maxDelay; i < _maxDelay + 1001; i++)
             {
@@ -849,8 +828,7 @@ namespace SpikingNeuronLib
         /// </summary>
         public void Shuffle()
         {
-            Random rand;
-            rand = new Random();
+            Random rand = new Random();
             for (int i = 0; i < _numExcitatoryNeurons; i++)
             {
                 for (int j = 0; j < _numSynapses; j++)
@@ -877,11 +855,11 @@ namespace SpikingNeuronLib
         }
 
         /// <summary>
-        /// Fills in Module1.qmax for the missing argument.
+        /// Fills in IzhikevichSettings.MaxGroupFirings for the missing argument.
         /// </summary>
         public int FindPolychronousGroupsOriginalVersion(string tag, int nnum)
         {
-            return FindPolychronousGroupsOriginalVersion(tag, Module1.qmax, nnum);
+            return FindPolychronousGroupsOriginalVersion(tag, IzhikevichSettings.MaxGroupFirings, nnum);
         }
 
         /// <summary>

@@ -91,8 +91,8 @@ namespace SpikingNeuronLib
                 {
                     for (int k = 0; k < _delays_length[i, d]; k++)
                     {
-                        int sf = _delays[i, d, k];
-                        incoming[_post[i, sf]].Add(new int[] { i, d, sf });
+                        int synapse = _delays[i, d, k];
+                        incoming[_post[i, synapse]].Add(new int[] { i, d, synapse });
                     }
                 }
             }
@@ -154,7 +154,7 @@ namespace SpikingNeuronLib
         /// background) after the anchor neurons fire at the given times, and reports it as a
         /// group through OnFoundPNG if any other neuron fires. Returns 1 for a group, else 0.
         /// </summary>
-        protected int RunPNGTry(string tag, int groupNumber, int tryNumber, int qmax, int neuronID,
+        protected int RunPNGTry(string tag, int groupNumber, int tryNumber, int maxFirings, int neuronID,
             int[] anchorNeurons, int[] anchorTimes)
         {
             double[] v = new double[_totalNeurons];
@@ -179,7 +179,7 @@ namespace SpikingNeuronLib
             // runs while spikes are in flight, and for the link window after the last delivery,
             // in which a neuron that a late spike drives can still fire
             int lastFiring = 0;
-            for (int t = 0; t < 1000 && (t <= lastAnchorTime || t < lastFiring + _maxDelay + PNGLinkWindow) && times.Count < qmax; t++)
+            for (int t = 0; t < 1000 && (t <= lastAnchorTime || t < lastFiring + _maxDelay + PNGLinkWindow) && times.Count < maxFirings; t++)
             {
                 for (int k = 0; k < anchorNeurons.Length; k++)
                 {
@@ -190,7 +190,7 @@ namespace SpikingNeuronLib
                     }
                 }
 
-                for (int i = 0; i < _totalNeurons && times.Count < qmax; i++)
+                for (int i = 0; i < _totalNeurons && times.Count < maxFirings; i++)
                 {
                     I[i] = 0;
                     if (v[i] >= 30)
@@ -208,11 +208,11 @@ namespace SpikingNeuronLib
                 // deliver the spikes whose delay expires now, as RunNetwork does
                 for (int m = times.Count - 1; m >= 0 && t - times[m] < _maxDelay; m--)
                 {
-                    int kf = neurons[m], lf = t - times[m];
-                    for (int k = 0; k < _delays_length[kf, lf]; k++)
+                    int pre = neurons[m], age = t - times[m];
+                    for (int k = 0; k < _delays_length[pre, age]; k++)
                     {
-                        int sf = _delays[kf, lf, k];
-                        I[_post[kf, sf]] += _s[kf, sf];
+                        int synapse = _delays[pre, age, k];
+                        I[_post[pre, synapse]] += _s[pre, synapse];
                     }
                 }
 
@@ -352,15 +352,15 @@ namespace SpikingNeuronLib
         /// excitatory inputs (weight above 95% of the maximum) is one try, the three sources
         /// firing so that their spikes reach nnum in the same ms. Returns the number of groups.
         /// </summary>
-        public int FindPolychronousGroupsOriginalVersion(string tag, int qmax, int nnum)
+        public int FindPolychronousGroupsOriginalVersion(string tag, int maxFirings, int nnum)
         {
             var sources = new List<int>();
             var sourceDelays = new List<int>();
             for (int j = 0; j < _N_pre[nnum]; j++)
             {
-                ArrayRef rh = (ArrayRef)_sd_pre[nnum, j];
+                ArrayRef synapse = (ArrayRef)_sd_pre[nnum, j];
                 if (_I_pre[nnum, j] < _numExcitatoryNeurons
-                    && _s[rh.X, rh.Y] > 0.95 * Module1.MaxSynapticWeight)
+                    && _s[synapse.X, synapse.Y] > 0.95 * IzhikevichSettings.MaxSynapticWeight)
                 {
                     sources.Add(_I_pre[nnum, j]);
                     sourceDelays.Add(_D_pre[nnum, j]);
@@ -377,7 +377,7 @@ namespace SpikingNeuronLib
                         int latest = Math.Max(sourceDelays[i1], Math.Max(sourceDelays[i2], sourceDelays[i3]));
                         int[] anchors = { sources[i1], sources[i2], sources[i3] };
                         int[] times = { latest - sourceDelays[i1], latest - sourceDelays[i2], latest - sourceDelays[i3] };
-                        groups += RunPNGTry(tag, groups, tries, qmax, nnum, anchors, times);
+                        groups += RunPNGTry(tag, groups, tries, maxFirings, nnum, anchors, times);
                         tries++;
                     }
                 }
@@ -396,7 +396,7 @@ namespace SpikingNeuronLib
             int[] anchors = { triplet.First.NeuronIndex, triplet.Second.NeuronIndex, triplet.Third.NeuronIndex };
             int[] times = { triplet.First.Time - earliest, triplet.Second.Time - earliest, triplet.Third.Time - earliest };
 
-            return RunPNGTry(tag, 0, 0, Module1.qmax, triplet.Third.NeuronIndex, anchors, times);
+            return RunPNGTry(tag, 0, 0, IzhikevichSettings.MaxGroupFirings, triplet.Third.NeuronIndex, anchors, times);
         }
 
         #endregion

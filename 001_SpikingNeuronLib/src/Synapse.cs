@@ -14,7 +14,7 @@ namespace SpikingNeuronLib
     /// <summary>
     /// Module-wide settings of the Izhikevich network.
     /// </summary>
-    public static class Module1
+    public static class IzhikevichSettings
     {
         /// <summary>
         /// The maximum synaptic weight, mV.
@@ -24,6 +24,6 @@ namespace SpikingNeuronLib
         /// <summary>
         /// Default maximum number of firings recorded in one polychronous group search try.
         /// </summary>
-        public const int qmax = 1000;
+        public const int MaxGroupFirings = 1000;
     }
 }

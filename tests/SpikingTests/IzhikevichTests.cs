@@ -223,7 +223,7 @@ namespace SpikingTests
             var network = NetworkWithStrongInputsToNeuron0(2);
             network.OnFoundPNG += (tag, group, tryNumber, time, count, neuron, png) => Assert.Fail("no group expected");
 
-            Assert.Equal(0, network.FindPolychronousGroupsOriginalVersion("t", Module1.qmax, 0));
+            Assert.Equal(0, network.FindPolychronousGroupsOriginalVersion("t", IzhikevichSettings.MaxGroupFirings, 0));
         }
 
         [Fact]
