@@ -18,18 +18,18 @@ namespace SpikingNeuronLib
 	/// <summary>
 	/// Receives an update from the model for each 1ms time increment during a simulation run.
 	/// </summary>
-	/// <param name="firingNeuronIndex">An integer start neuron index for a subset of neurons in the overall network to track.</param>
-	/// <param name="trackNeuron">An integer end neuron index for a subset of neurons in the overall network to track.</param>
-	public delegate void OneMillisecondTickEventHandler(int firingNeuronIndex, int trackNeuron);
+	/// <param name="second">Current second of the simulation.</param>
+	/// <param name="millisecond">Current millisecond within the second (0-999).</param>
+	public delegate void OneMillisecondTickEventHandler(int second, int millisecond);
 
 	/// <summary>
 	/// Receives an updated after running a complete second of evolution, before updating neuron states.
 	/// </summary>
 	/// <param name="second">Current second of the simulation.</param>
-	/// <param name="value1">First value reported for the second.</param>
-	/// <param name="value2">Second value reported for the second.</param>
-	/// <param name="value3">Third value reported for the second.</param>
-	public delegate void OneSecondTickBeforeCleanupEventHandler(int second, double value1, double value2, double value3);
+	/// <param name="excitatoryRate">Excitatory firings per excitatory neuron in the second (Hz).</param>
+	/// <param name="strongSynapsesPercent">Percentage of the excitatory synapses that are strong excitatory-to-excitatory ones.</param>
+	/// <param name="inhibitoryRate">Inhibitory firings per inhibitory neuron in the second (Hz).</param>
+	public delegate void OneSecondTickBeforeCleanupEventHandler(int second, double excitatoryRate, double strongSynapsesPercent, double inhibitoryRate);
 
 	/// <summary>
 	/// Receives an updated after running a complete second of evolution, after updating neuron states.

@@ -89,8 +89,8 @@ namespace SpikingNeuronLib
         /// </summary>
         public event OneSecondTickBeforeCleanupEventHandler OnOneSecondTickBeforeCleanup;
 
-        protected void raise_OnOneSecondTickBeforeCleanup(int value0, double value1,
-            double value2, double value3)
+        protected void raise_OnOneSecondTickBeforeCleanup(int second, double excitatoryRate,
+            double strongSynapsesPercent, double inhibitoryRate)
         {
             // Copying the delegate first stops a concurrent unsubscribe between the null test and
             // the call from raising a NullReferenceException.
@@ -98,7 +98,7 @@ namespace SpikingNeuronLib
 
             if (threadSafeHandle != null)
             {
-                threadSafeHandle(value0, value1, value2, value3);
+                threadSafeHandle(second, excitatoryRate, strongSynapsesPercent, inhibitoryRate);
             }
         }
 
@@ -108,13 +108,13 @@ namespace SpikingNeuronLib
         /// </summary>
         public event OneSecondTickAfterCleanupEventHandler OnOneSecondTickAfterCleanup;
 
-        protected void raise_OnOneSecondTickAfterCleanup(int value0)
+        protected void raise_OnOneSecondTickAfterCleanup(int second)
         {
             OneSecondTickAfterCleanupEventHandler threadSafeHandle = OnOneSecondTickAfterCleanup;
 
             if (threadSafeHandle != null)
             {
-                threadSafeHandle(value0);
+                threadSafeHandle(second);
             }
         }
 
@@ -126,13 +126,13 @@ namespace SpikingNeuronLib
         /// </summary>
         public event OneMillisecondTickEventHandler OnOneMillisecondTick;
 
-        protected void raise_OnOneMillisecondTick(int value0, int value1)
+        protected void raise_OnOneMillisecondTick(int second, int millisecond)
         {
             OneMillisecondTickEventHandler threadSafeHandle = OnOneMillisecondTick;
 
             if(threadSafeHandle != null)
             {
-                threadSafeHandle(value0, value1);
+                threadSafeHandle(second, millisecond);
             }
         }
 
@@ -142,13 +142,13 @@ namespace SpikingNeuronLib
         /// </summary>
         public event RunWarningEventHandler OnRunWarning;
 
-        protected void raise_OnRunWarning(string value0)
+        protected void raise_OnRunWarning(string message)
         {
             RunWarningEventHandler threadSafeHandle = OnRunWarning;
 
             if (threadSafeHandle != null)
             {
-                threadSafeHandle(value0);
+                threadSafeHandle(message);
             }
         }
 
@@ -157,14 +157,14 @@ namespace SpikingNeuronLib
         /// </summary>
         public event FoundPNGEventHandler OnFoundPNG;
 
-        protected void raise_OnFoundPNG(string value0, int value1, int value2, int value3, 
-            int value4, int value5, PNGData value6)
+        protected void raise_OnFoundPNG(string tag, int templateID, int uniqueID, int timeIndex, 
+            int matchCount, int neuronID, PNGData pngData)
         {
             FoundPNGEventHandler threadSafeHandle = OnFoundPNG;
 
             if (threadSafeHandle != null)
             {
-                threadSafeHandle(value0, value1, value2, value3, value4, value5, value6);
+                threadSafeHandle(tag, templateID, uniqueID, timeIndex, matchCount, neuronID, pngData);
             }
         }
         #endregion
@@ -343,12 +343,9 @@ namespace SpikingNeuronLib
         {
             // An empty stimulus only raises a warning and the run goes ahead; a null stimulus
             // raises nothing.
-            if (inputPattern != null && inputPattern.IsEmpty == true)
+            if (inputPattern != null && inputPattern.IsEmpty)
             {
-                string
-                    errmsg = "WARNING: empty input pattern";
-
-                raise_OnRunWarning(errmsg);
+                raise_OnRunWarning("WARNING: empty input pattern");
             }
 
             // Any non-zero result from RunImpl is reported as an uninitialized network.
@@ -377,12 +374,9 @@ namespace SpikingNeuronLib
         public void Run(int totalSeconds,
             PatternGenerator backgroundPattern, IStimulus inputPattern)
         {
-            if (inputPattern != null && inputPattern.IsEmpty == true)
+            if (inputPattern != null && inputPattern.IsEmpty)
             {
-                string
-                    errmsg = "WARNING: empty input pattern";
-
-                raise_OnRunWarning(errmsg);
+                raise_OnRunWarning("WARNING: empty input pattern");
             }
 
             if (RunImpl(totalSeconds, backgroundPattern, inputPattern) != 0)
@@ -432,16 +426,7 @@ namespace SpikingNeuronLib
                 {
                     for (k = j + 1; k < total; k++)
                     {
-                        var
-                            first = allEvents[i];
-                        var
-                            second = allEvents[j];
-                        var
-                            third = allEvents[k];
-                        var
-                            t = new Triplet(first, second, third);
-
-                        retLst.Add(t);
+                        retLst.Add(new Triplet(allEvents[i], allEvents[j], allEvents[k]));
                     }
                 }
             }
