@@ -589,7 +589,7 @@ namespace SpikingNeuronLib
                                             // the depression scale that was in force before the
                                             // last per-second update. Timestamps count from 0 in
                                             // each run, so the second is taken from the run start.
-                                            if ((int)Math.Floor((double)(lastSpike / 1000)) < second - startSeconds)
+                                            if (lastSpike / 1000 < second - startSeconds)
                                             {
                                                 depressionScale = this._depressionAmplitudeScalePrevious[postNeuron];
                                             }
@@ -1421,13 +1421,13 @@ namespace SpikingNeuronLib
 
             // leaveOpen is true so that disposing the writer leaves the MemoryStream open to be
             // rewound and read back.
-            using (var sw = new StreamWriter(stream, ASCIIEncoding.UTF8, 4096, true))
+            using (var sw = new StreamWriter(stream, Encoding.UTF8, 4096, true))
             {
                 SaveNetworkState(sw);
                 sw.Close();
             }
             stream.Seek(0, SeekOrigin.Begin);
-            using (var sr = new StreamReader(stream, ASCIIEncoding.UTF8))
+            using (var sr = new StreamReader(stream, Encoding.UTF8))
             {
                 result.LoadNetworkState(sr);
                 sr.Close();
@@ -1449,13 +1449,13 @@ namespace SpikingNeuronLib
             // kept.
             MemoryStream stream = new MemoryStream();
 
-            using (var sw = new StreamWriter(stream, ASCIIEncoding.UTF8, 4096, true))
+            using (var sw = new StreamWriter(stream, Encoding.UTF8, 4096, true))
             {
                 SaveNetworkState(sw);
                 sw.Close();
             }
             stream.Seek(0, SeekOrigin.Begin);
-            using (var sr = new StreamReader(stream, ASCIIEncoding.UTF8))
+            using (var sr = new StreamReader(stream, Encoding.UTF8))
             {
                 network.LoadNetworkState(sr);
                 sr.Close();
@@ -1479,8 +1479,7 @@ namespace SpikingNeuronLib
         /// </returns>
         public override FiringEvent[] GetFiringsData(bool includeOverflow)
         {
-            var resultCount = this._N_firings;
-            var results = new List<FiringEvent>(resultCount);
+            var results = new List<FiringEvent>(this._N_firings);
 
             for (var i = 0; i < this._N_firings; i++)
             {
@@ -1498,7 +1497,7 @@ namespace SpikingNeuronLib
             FiringEvent[] firings;
             EventLabel label;
 
-            if (_labelEvents == true)
+            if (_labelEvents)
             {
                 List<FiringEvent> labeledResults = new List<FiringEvent>(results.Count);
                 var firingsMap = new Dictionary<int, List<FiringEvent>>();
@@ -1533,13 +1532,10 @@ namespace SpikingNeuronLib
                 // Iterate one millisecond at a time
                 for (var i = 0; i < 1000; i++)
                 {
-                    FiringEvent firing;
-
                     if (firingsMap.ContainsKey(i))
                     {
-                        foreach (var tny in firingsMap[i])
+                        foreach (var firing in firingsMap[i])
                         {
-                            firing = tny;
                             var neuronIndex = firing.NeuronIndex;
                             if (neuronFiringStimulus[neuronIndex] > 0)
                             {
@@ -1555,14 +1551,7 @@ namespace SpikingNeuronLib
                             {
                                 label = EventLabel.Internal;
                             }
-                            var neuronIndex2 = tny.NeuronIndex;
-                            var time = tny.Time;
-                            FiringEvent firing2 = new FiringEvent();
-                            firing2.Time = time;
-                            firing2.NeuronIndex = neuronIndex2;
-                            firing2.Label = label;
-                            firing = firing2;
-                            labeledResults.Add(firing);
+                            labeledResults.Add(new FiringEvent { Time = firing.Time, NeuronIndex = neuronIndex, Label = label });
                         }
                     }
 
@@ -1578,34 +1567,32 @@ namespace SpikingNeuronLib
                         }
                     }
 
-                    int[][] stimulusFiringData = this._stimulusFiringData;
-                    if (stimulusFiringData != null)
+                    if (this._stimulusFiringData != null)
                     {
-                        int[] array = stimulusFiringData[i];
-                        if (array != null)
+                        int[] stimulated = this._stimulusFiringData[i];
+                        if (stimulated != null)
                         {
-                            foreach (var p in array)
+                            foreach (var neuron in stimulated)
                             {
                                 // A repeat stimulus does not restart a mark that is still pending.
-                                if (neuronFiringStimulus[p] == 0)
+                                if (neuronFiringStimulus[neuron] == 0)
                                 {
-                                    neuronFiringStimulus[p] = 8;
+                                    neuronFiringStimulus[neuron] = 8;
                                 }
                             }
                         }
                     }
 
-                    int[][] backgroundFiringData = this._backgroundFiringData;
-                    if (backgroundFiringData != null)
+                    if (this._backgroundFiringData != null)
                     {
-                        int[] array = backgroundFiringData[i];
-                        if (array != null)
+                        int[] stimulated = this._backgroundFiringData[i];
+                        if (stimulated != null)
                         {
-                            foreach (var jth in array)
+                            foreach (var neuron in stimulated)
                             {
-                                if (neuronFiringBackground[jth] == 0)
+                                if (neuronFiringBackground[neuron] == 0)
                                 {
-                                    neuronFiringBackground[jth] = 8;
+                                    neuronFiringBackground[neuron] = 8;
                                 }
                             }
                         }
