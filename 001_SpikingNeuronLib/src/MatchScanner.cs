@@ -144,16 +144,7 @@ namespace SpikingNeuronLib
 			_nMatches++;
 
 			// The match is attributed to the file being read when the handler fires.
-			int fileIndex = _readFileIndex;
-			MatchResult result = new MatchResult();
-			result.Tag = tag;
-			result.TemplateID = templateID;
-			result.UniqueID = uniqueID;
-			result.Index = fileIndex;
-			result.Offset = timeIndex;
-			result.MatchCount = matchCount;
-			result.MatchPattern = matchPattern;
-			result.CoincidentFiringEvents = coincidentFiringEvents;
+			MatchResult result = new MatchResult(tag, templateID, uniqueID, _readFileIndex, timeIndex, matchCount, matchPattern, coincidentFiringEvents);
 
 			if (Matched != null)
 			{
@@ -164,7 +155,7 @@ namespace SpikingNeuronLib
 		// reports on last accessed FiringEvents cache
 		int GetLastAccess(int i)
 		{
-			return (_fileCache[i]).LastAccess;
+			return _fileCache[i].LastAccess;
 		}
 
 		// translate sequential file indices into actual file IDs
@@ -266,8 +257,7 @@ namespace SpikingNeuronLib
 				// remove old from cache if it's greater than 10 elements :
 				if (_fileCache.Count > 10)
 				{
-					Func<int, int> GetAccessTime = new Func<int, int>(GetLastAccess);
-					int[] cache = _fileCache.Keys.OrderBy(GetAccessTime).ToArray();
+					int[] cache = _fileCache.Keys.OrderBy(GetLastAccess).ToArray();
 					_fileCache.Remove(cache[0]);
 					_fileCache.Remove(cache[1]);
 				}
@@ -554,8 +544,7 @@ namespace SpikingNeuronLib
 			for (int r = 0; r < data.Length; r++)
 			{
 				// The neuron column must agree row by row; this is checked only in debug builds.
-				byte isGoodMatch = (byte)(data[r][0] == template[r][0] ? 1 : 0);
-				Debug.Assert(isGoodMatch != 0);
+				Debug.Assert(data[r][0] == template[r][0]);
 
 				for (int c = 1; c < data[r].Length; c++)
 				{

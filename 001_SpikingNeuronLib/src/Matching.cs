@@ -118,13 +118,10 @@ namespace SpikingNeuronLib
 			// index.
 			_previousTimeIndex = 0;
 
-			int uid = _uniqueID;
-			int tid = _templateID;
-
 			// raise the aggregated match event
 			if (_matchHandler != null)
 			{
-				_matchHandler(tag, tid, uid, _matchAggregator[matchIndex].TimeIndex, _matchAggregator[matchIndex].MatchCount, sb.ToString(), coincidentFiringEvents);
+				_matchHandler(tag, _templateID, _uniqueID, _matchAggregator[matchIndex].TimeIndex, _matchAggregator[matchIndex].MatchCount, sb.ToString(), coincidentFiringEvents);
 			}
 		}
 
@@ -212,18 +209,14 @@ namespace SpikingNeuronLib
 
 			// Shifts the earliest time back by the jitter so the lowest probed position is 0. The
 			// +1 on the maximum makes it an exclusive bound.
-			int offsetMin =  _offsetMin - jitter;
-			int offsetMax = _offsetMax + 1;
-			_offsetMin = offsetMin;
-			_offsetMax = offsetMax;
-
-			int j = _jitter;
+			_offsetMin -= jitter;
+			_offsetMax += 1;
 
 			// timespan is the timespan of the template
-			_timespan = j - offsetMin + offsetMax;
+			_timespan = _jitter - _offsetMin + _offsetMax;
 
 			// pre-compute the set of jitter ranges for each firing event
-			_jitterRange = j * 2 + 1;
+			_jitterRange = _jitter * 2 + 1;
 			_ranges = new Dictionary<FiringEvent, int[]>();
 
 			for (int t = 0; t < _firingEvents.Count; t++)
@@ -232,9 +225,7 @@ namespace SpikingNeuronLib
 				int ft = fe.Time;
 				int[] range = new int[_jitterRange];
 
-				int l = _jitter;
-
-				for (int k = -l, m = 0; k <= l; k++, m++)
+				for (int k = -_jitter, m = 0; k <= _jitter; k++, m++)
 				{
 					// The position is relative to the shifted minimum, so it runs from 0 upward.
 					// For example, time 5 with jitter 2 and offsetMin 3 gives 0..4.
@@ -301,13 +292,7 @@ namespace SpikingNeuronLib
 				}
 
 				// then aggregate the match data
-				bool[] matchedFiringsClone = (bool[])_matchedEvents.Clone();
-				int matchCount = _eventMatches;
-				MatchIndex matchIndex = new MatchIndex();
-				matchIndex.TimeIndex = timeIndex;
-				matchIndex.MatchCount = matchCount;
-				matchIndex.MatchedEvents = matchedFiringsClone;
-				_matchAggregator[_aggregatorIndex] = matchIndex;
+				_matchAggregator[_aggregatorIndex] = new MatchIndex(timeIndex, _eventMatches, (bool[])_matchedEvents.Clone());
 				_aggregatorIndex++;
 
 				// Reporting once jitterRange consecutive hits have been collected keeps the
