@@ -44,10 +44,7 @@ namespace SpikingNeuronLib
 
                 for (idx = 0; idx < eventList.Count; idx++)
                 {
-                    int
-                        nndx = eventList[idx].NeuronIndex;
-
-                    hashSet.Add(nndx);
+                    hashSet.Add(eventList[idx].NeuronIndex);
                 }
             }
 

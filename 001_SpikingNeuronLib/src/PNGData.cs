@@ -52,21 +52,9 @@ namespace SpikingNeuronLib
             FiringEvent[]
                 events = new FiringEvent[numberOfEvents];
 
-            // A struct reused per iteration; each assignment into the array copies it.
-            FiringEvent
-                fe = new FiringEvent();
-
             for (idx = 0; idx < numberOfEvents; idx++)
             {
-                int
-                    n = _neurons[idx],
-                    t = _firingTimes[idx];
-
-                fe.Time = t;
-                fe.NeuronIndex = n;
-                fe.Label = EventLabel.Unspecified;
-
-                events[idx] = fe;
+                events[idx] = new FiringEvent { Time = _firingTimes[idx], NeuronIndex = _neurons[idx], Label = EventLabel.Unspecified };
             }
 
             return events;
@@ -80,31 +68,14 @@ namespace SpikingNeuronLib
             int
                 idx;
 
-            int
-                numberOfLinks = _numberOfLinks;
             GroupLink[]
-                links = new GroupLink[numberOfLinks];
+                links = new GroupLink[_numberOfLinks];
 
-            GroupLink
-                gl = new GroupLink();
-
-            for (idx = 0; idx < numberOfLinks; idx++)
+            for (idx = 0; idx < _numberOfLinks; idx++)
             {
                 // Columns are read as 0 = pre, 1 = post, 2 = delay, 3 = layer; the array needs at
                 // least _numberOfLinks rows.
-                int
-                presynapticIndex = _groupLinks[idx, 0],
-                postsynapticIndex = _groupLinks[idx, 1],
-                delay = _groupLinks[idx, 2],
-                layer = _groupLinks[idx, 3];
-
-
-                gl.PresynapticIndex = presynapticIndex;
-                gl.PostsynapticIndex = postsynapticIndex;
-                gl.Delay = delay;
-                gl.Layer = layer;
-
-                links[idx] = gl;
+                links[idx] = new GroupLink(_groupLinks[idx, 0], _groupLinks[idx, 1], _groupLinks[idx, 2], _groupLinks[idx, 3]);
             }
 
             return links;

@@ -79,7 +79,7 @@ namespace SpikingNeuronLib
                 n;
 
             Dictionary<int, List<int>>
-                ioDict = new Dictionary<int, List<int>>();
+                firingsByTime = new Dictionary<int, List<int>>();
 
             List<int>
                 lst;
@@ -113,14 +113,14 @@ namespace SpikingNeuronLib
                                 // offset, which then drifts back by 1000 at the next Reset.
                                 offsets[n] = timer;
 
-                                if (ioDict.ContainsKey(timer))
+                                if (firingsByTime.ContainsKey(timer))
                                 {
-                                    lst = ioDict[timer];
+                                    lst = firingsByTime[timer];
                                 }
                                 else
                                 {
                                     lst = new List<int>();
-                                    ioDict.Add(timer, lst);
+                                    firingsByTime.Add(timer, lst);
                                 }
 
                                 lst.Add(n);
@@ -136,10 +136,10 @@ namespace SpikingNeuronLib
             int
                 t;
 
-            if (ioDict.Count > 0)
+            if (firingsByTime.Count > 0)
             {
-                // ioDict: int => List<int>
-                foreach (var kvp in ioDict)
+                // firingsByTime: int => List<int>
+                foreach (var kvp in firingsByTime)
                 {
                     t = kvp.Key;
                     lst = kvp.Value;
@@ -193,20 +193,8 @@ namespace SpikingNeuronLib
         /// </summary>
         public override int[] Select(int msec)
         {
-            // Equivalent to returning the slot directly; null means no background firing in that
-            // millisecond.
-            int[]
-                nullArray = null;
-
-            int[]
-                cell = _neuronFiringData[msec];
-
-            if (cell != null)
-            {
-                nullArray = cell;
-            }
-
-            return nullArray;
+            // null means no background firing in that millisecond.
+            return _neuronFiringData[msec];
         }
 
         /// <summary>

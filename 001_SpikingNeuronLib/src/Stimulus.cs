@@ -101,16 +101,11 @@ namespace SpikingNeuronLib
                     // later ends up here and throws.
                     if (msecKey >= 1000)
                     {
-                        string
-                            errmsg;
-
-                        errmsg = string.Format
-                            ("Stimulus pattern overflow at t={0}: firing event times in the source pattern are limited to < 1000 milliseconds",
-                            msecKey);
-
                         // Negative times are not checked here and would fail on the array index
                         // instead.
-                        throw new IndexOutOfRangeException(errmsg);
+                        throw new IndexOutOfRangeException(string.Format
+                            ("Stimulus pattern overflow at t={0}: firing event times in the source pattern are limited to < 1000 milliseconds",
+                            msecKey));
 
                     }
 
@@ -366,7 +361,7 @@ namespace SpikingNeuronLib
         {
             // any neurons fire at the specified millisecond?
             //
-            return (_neuronFiringData[millisecond] == null ? false : true);
+            return _neuronFiringData[millisecond] != null;
         }
 
         /// <summary>
@@ -490,11 +485,7 @@ namespace SpikingNeuronLib
             int 
                 i; // index
             int
-                n, t; // temporaries to hold n, t - the storage of FiringEvent fields
-            int
                 inputPeriod;
-            FiringEvent
-                fr = new FiringEvent();
 
             // A zero or negative rate, or an empty list, returns an empty list rather than
             // dividing by zero.
@@ -504,24 +495,15 @@ namespace SpikingNeuronLib
 
                 foreach(var item in firingsList)
                 {
-                    t = item.Time;
-                    n = item.NeuronIndex;
-
                     // go over 'patternStimulationsPerSecond' offsets of the firing event
                     // within the current second - from 0 to 999; the event itself is always
                     // kept, so Init still rejects a source time of 1000 or more
                     //
-                    for (i = 0; i < patternStimulationsPerSecond * inputPeriod && (i == 0 || i + t < 1000); i += inputPeriod)
+                    for (i = 0; i < patternStimulationsPerSecond * inputPeriod && (i == 0 || i + item.Time < 1000); i += inputPeriod)
                     {
                         // create a new firing event with the correct offset
                         //
-                        fr.Time = i + t;
-                        fr.NeuronIndex = n;
-                        fr.Label = EventLabel.Unspecified;
-
-                        // FiringEvent is added by value, so reusing fr does not alias the earlier
-                        // entries.
-                        resultList.Add(fr);
+                        resultList.Add(new FiringEvent { Time = i + item.Time, NeuronIndex = item.NeuronIndex, Label = EventLabel.Unspecified });
                     }
                 }
             }

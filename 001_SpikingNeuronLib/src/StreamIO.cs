@@ -29,7 +29,6 @@ namespace SpikingNeuronLib
     {
       int i, j;
       List<char> cl = new List<char> (10) ;
-      T v;
       ushort c;
       sbyte b;
       T? t = null;
@@ -59,11 +58,8 @@ namespace SpikingNeuronLib
       // At end of stream, or with only white space left, the result is null and not default(T).
       if (cl.Count > 0) {
         TypeConverter tc = TypeDescriptor.GetConverter(typeof(T));
-        v = default (T) ;
         // Text that T's converter cannot parse makes this throw, and the characters stay consumed.
-        v = (T)tc.ConvertFromString(new string(cl.ToArray()));
-        T? vr = new T?(v);
-        t = vr;
+        t = (T)tc.ConvertFromString(new string(cl.ToArray()));
         }
       return t;
       }
@@ -71,8 +67,8 @@ namespace SpikingNeuronLib
     public static T ScanStreamForType<T>(StreamReader reader) where T : struct
       {
       // Null means no token was found; this turns that into an exception.
-      T? _t = ScanStream<T>(reader) ;
-      if (_t != null) return (T)_t;
+      T? value = ScanStream<T>(reader) ;
+      if (value != null) return value.Value;
       else throw new System.ArgumentException("Read error in ScanStream()") ;
       }
     }
