@@ -1,5 +1,5 @@
 //
-// Interfaces.cs defines the IStimulus interface type for receiving firing instances from a compatible stimulus source
+// IStimulus.cs defines the IStimulus interface type for receiving firing instances from a compatible stimulus source
 //
 
 using System.Collections.Generic;

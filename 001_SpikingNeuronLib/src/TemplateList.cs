@@ -1,5 +1,5 @@
 //
-// STDP.cs contains the TemplateList class, a holder for a list of patterns.
+// TemplateList.cs contains the TemplateList class, a holder for a list of patterns.
 //
 
 using System.Collections.Generic;
