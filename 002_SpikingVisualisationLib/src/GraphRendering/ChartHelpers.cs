@@ -20,16 +20,16 @@ namespace GraphRendering
     /// </summary>
     internal static FSharpList<Tuple<double, double>> ToRowList(Tuple<double, double>[,] mbParams, int row)
     {
-      Tuple<double, double>[,] arraySlice2D = Operators.OperatorIntrinsics.GetArraySlice2D<Tuple<double, double>>(mbParams, FSharpOption<int>.Some(row), FSharpOption<int>.Some(row), (FSharpOption<int>) null, (FSharpOption<int>) null);
-      IEnumerable<Tuple<double, double>> cast = Microsoft.FSharp.Collections.SeqModule.Cast<Tuple<double, double>>((IEnumerable) arraySlice2D);
-      return Microsoft.FSharp.Collections.SeqModule.ToList<Tuple<double, double>>(cast);
+      Tuple<double, double>[,] arraySlice2D = Operators.OperatorIntrinsics.GetArraySlice2D<Tuple<double, double>>(mbParams, FSharpOption<int>.Some(row), FSharpOption<int>.Some(row), null, null);
+      IEnumerable<Tuple<double, double>> cast = SeqModule.Cast<Tuple<double, double>>(arraySlice2D);
+      return SeqModule.ToList<Tuple<double, double>>(cast);
     }
 
     internal static FSharpList<Tuple<double, double>> ToWeightRowList(Tuple<double, double>[,] weights, int row)
     {
-      Tuple<double, double>[,] arraySlice2D = Operators.OperatorIntrinsics.GetArraySlice2D<Tuple<double, double>>(weights, FSharpOption<int>.Some(row), FSharpOption<int>.Some(row), (FSharpOption<int>) null, (FSharpOption<int>) null);
-      IEnumerable<Tuple<double, double>> cast = Microsoft.FSharp.Collections.SeqModule.Cast<Tuple<double, double>>((IEnumerable) arraySlice2D);
-      return Microsoft.FSharp.Collections.SeqModule.ToList<Tuple<double, double>>(cast);
+      Tuple<double, double>[,] arraySlice2D = Operators.OperatorIntrinsics.GetArraySlice2D<Tuple<double, double>>(weights, FSharpOption<int>.Some(row), FSharpOption<int>.Some(row), null, null);
+      IEnumerable<Tuple<double, double>> cast = SeqModule.Cast<Tuple<double, double>>(arraySlice2D);
+      return SeqModule.ToList<Tuple<double, double>>(cast);
     }
 
     /// <summary>
@@ -49,8 +49,7 @@ namespace GraphRendering
       /// </summary>
       public override GenericChart Invoke(TEvents firingEvents)
       {
-        IEnumerable<Tuple<int, int>> tuples = (IEnumerable<Tuple<int, int>>) firingEvents;
-        return FSharpChart.FastPoint<int, int>(tuples);
+        return FSharpChart.FastPoint<int, int>(firingEvents);
       }
     }
 
@@ -110,14 +109,14 @@ namespace GraphRendering
       {
         // Each new enumeration starts at state 0 over the same array, so a second pass rebuilds
         // every chart from the start.
-        return new ChartHelpers.MatrixChartSequence(this.mbParams, 0, (IEnumerator<int>) null, 0, (GenericChart) null);
+        return new ChartHelpers.MatrixChartSequence(this.mbParams, 0, null, 0, null);
       }
 
       public override int GenerateNext(ref IEnumerable<GenericChart> next)
       {
         if (this.State == 3)
         {
-          this.current = (GenericChart) null;
+          this.current = null;
           return 0;
         }
         // State 0 means not started, 1 means the row enumerator was created but no row has been
@@ -148,22 +147,22 @@ namespace GraphRendering
             FSharpList<double> uValues = pair.Item2;
             // This builds a label such as "4: V" for row 4, so series from different rows stay
             // apart in the legend.
-            FSharpFunc<string, string> rowLabel = PrintfModule.PrintFormatToStringThen<FSharpFunc<int, FSharpFunc<string, string>>>((PrintfFormat<FSharpFunc<int, FSharpFunc<string, string>>, Unit, string, string>) new PrintfFormat<FSharpFunc<int, FSharpFunc<string, string>>, Unit, string, string, Tuple<int, string>>("%d: %s")).Invoke(this.row);
-            FSharpFunc<string, string> labelFunc = (FSharpFunc<string, string>) new ChartHelpers.SeriesLabelFunc(rowLabel);
-            FastLineChart vLine = FSharpChart.FastLine<double>((IEnumerable<double>) vValues);
+            FSharpFunc<string, string> rowLabel = PrintfModule.PrintFormatToStringThen<FSharpFunc<int, FSharpFunc<string, string>>>(new PrintfFormat<FSharpFunc<int, FSharpFunc<string, string>>, Unit, string, string, Tuple<int, string>>("%d: %s")).Invoke(this.row);
+            FSharpFunc<string, string> labelFunc = new ChartHelpers.SeriesLabelFunc(rowLabel);
+            FastLineChart vLine = FSharpChart.FastLine<double>(vValues);
             vLine.Name = labelFunc.Invoke("V");
             // V is drawn green on the primary axis and U blue on the secondary axis, so each has
             // its own scale.
-            FastLineChart vStyled = new ChartStyleExtensions().Style<FastLineChart>(FSharpOption<Color>.Some(Color.Green), (FSharpOption<Color>) null, FSharpOption<int>.Some(1)).Invoke(vLine);
-            FastLineChart uLine = FSharpChart.FastLine<double>((IEnumerable<double>) uValues);
+            FastLineChart vStyled = new ChartStyleExtensions().Style<FastLineChart>(FSharpOption<Color>.Some(Color.Green), null, FSharpOption<int>.Some(1)).Invoke(vLine);
+            FastLineChart uLine = FSharpChart.FastLine<double>(uValues);
             uLine.Name = labelFunc.Invoke("U");
-            FastLineChart uStyled = new ChartStyleExtensions().Style<FastLineChart>(FSharpOption<Color>.Some(Color.Blue), (FSharpOption<Color>) null, FSharpOption<int>.Some(1)).Invoke(uLine);
-            CombinedChart combinedChart = FSharpChart.Combine((IEnumerable<GenericChart>) FSharpList<GenericChart>.Cons((GenericChart) vStyled, FSharpList<GenericChart>.Cons((GenericChart) new ChartStyleExtensions().AxisType<FastLineChart>(FSharpOption<AxisType>.Some(AxisType.Secondary), (FSharpOption<AxisType>) null).Invoke(uStyled), FSharpList<GenericChart>.Empty)));
+            FastLineChart uStyled = new ChartStyleExtensions().Style<FastLineChart>(FSharpOption<Color>.Some(Color.Blue), null, FSharpOption<int>.Some(1)).Invoke(uLine);
+            CombinedChart combinedChart = FSharpChart.Combine(FSharpList<GenericChart>.Cons(vStyled, FSharpList<GenericChart>.Cons(new ChartStyleExtensions().AxisType<FastLineChart>(FSharpOption<AxisType>.Some(AxisType.Secondary), null).Invoke(uStyled), FSharpList<GenericChart>.Empty)));
             // The primary Y axis is fixed to span -100 to 40 for every row, so charts from
             // different neurons can be compared. Points outside that span are not rescaled.
-            CombinedChart combinedChart1 = new ChartStyleExtensions().AxisY<CombinedChart>((FSharpOption<AxisEnabled>) null, (FSharpOption<LabelStyle>) null, (FSharpOption<bool>) null, FSharpOption<double>.Some(40.0), FSharpOption<double>.Some(-100.0), (FSharpOption<Grid>) null, (FSharpOption<Grid>) null, (FSharpOption<TickMark>) null, (FSharpOption<TickMark>) null, (FSharpOption<string>) null, (FSharpOption<string>) null, (FSharpOption<StringAlignment>) null, (FSharpOption<Font>) null, (FSharpOption<Color>) null, (FSharpOption<string>) null).Invoke(combinedChart);
+            CombinedChart withPrimaryRange = new ChartStyleExtensions().AxisY<CombinedChart>(null, null, null, FSharpOption<double>.Some(40.0), FSharpOption<double>.Some(-100.0), null, null, null, null, null, null, null, null, null, null).Invoke(combinedChart);
             // The secondary axis for U is fixed to span -20 to 0.
-            chart = new ChartStyleExtensions().AxisY2<CombinedChart>((FSharpOption<AxisEnabled>) null, (FSharpOption<LabelStyle>) null, (FSharpOption<bool>) null, FSharpOption<double>.Some(0.0), FSharpOption<double>.Some(-20.0), (FSharpOption<Grid>) null, (FSharpOption<Grid>) null, (FSharpOption<TickMark>) null, (FSharpOption<TickMark>) null, (FSharpOption<string>) null, (FSharpOption<string>) null, (FSharpOption<StringAlignment>) null, (FSharpOption<Font>) null, (FSharpOption<Color>) null, (FSharpOption<string>) null).Invoke(combinedChart1);
+            chart = new ChartStyleExtensions().AxisY2<CombinedChart>(null, null, null, FSharpOption<double>.Some(0.0), FSharpOption<double>.Some(-20.0), null, null, null, null, null, null, null, null, null, null).Invoke(withPrimaryRange);
           }
           catch (NullReferenceException)
           {
@@ -176,14 +175,14 @@ namespace GraphRendering
         // later call returns 0 straight away.
         this.State = 3;
         LanguagePrimitives.IntrinsicFunctions.Dispose<IEnumerator<int>>(this.@enum);
-        this.@enum = (IEnumerator<int>) null;
-        this.current = (GenericChart) null;
+        this.@enum = null;
+        this.current = null;
         return 0;
       }
 
       public override void Close()
       {
-        Exception exception = (Exception) null;
+        Exception exception = null;
         // The loop runs until the state is 3. Any exception from Dispose is kept and rethrown
         // after the state is final, so Close always leaves the sequence closed.
         while (this.State != 3)
@@ -196,7 +195,7 @@ namespace GraphRendering
               LanguagePrimitives.IntrinsicFunctions.Dispose<IEnumerator<int>>(this.@enum);
             }
             this.State = 3;
-            this.current = (GenericChart) null;
+            this.current = null;
           }
           catch (Exception ex)
           {
@@ -272,14 +271,14 @@ namespace GraphRendering
       [DebuggerNonUserCode]
       public override IEnumerator<GenericChart> GetFreshEnumerator()
       {
-        return new ChartHelpers.WeightChartSequence(this.weights, 0, (IEnumerator<int>) null, 0, (GenericChart) null);
+        return new ChartHelpers.WeightChartSequence(this.weights, 0, null, 0, null);
       }
 
       public override int GenerateNext(ref IEnumerable<GenericChart> next)
       {
         if (this.State == 3)
         {
-          this.current = (GenericChart) null;
+          this.current = null;
           return 0;
         }
         bool stopped = this.State == 1;
@@ -304,17 +303,17 @@ namespace GraphRendering
             Tuple<FSharpList<double>, FSharpList<double>> pair = ListModule.Unzip<double, double>(ChartHelpers.ToWeightRowList(this.weights, this.row));
             FSharpList<double> weightValues = pair.Item2;
             FSharpList<double> derivativeValues = pair.Item1;
-            FSharpFunc<string, string> rowLabel = PrintfModule.PrintFormatToStringThen<FSharpFunc<int, FSharpFunc<string, string>>>((PrintfFormat<FSharpFunc<int, FSharpFunc<string, string>>, Unit, string, string>) new PrintfFormat<FSharpFunc<int, FSharpFunc<string, string>>, Unit, string, string, Tuple<int, string>>("%d: %s")).Invoke(this.row);
-            FSharpFunc<string, string> labelFunc = (FSharpFunc<string, string>) new ChartHelpers.PlotLabelFunc(rowLabel);
-            FastLineChart derivativesLine = FSharpChart.FastLine<double>((IEnumerable<double>) derivativeValues);
+            FSharpFunc<string, string> rowLabel = PrintfModule.PrintFormatToStringThen<FSharpFunc<int, FSharpFunc<string, string>>>(new PrintfFormat<FSharpFunc<int, FSharpFunc<string, string>>, Unit, string, string, Tuple<int, string>>("%d: %s")).Invoke(this.row);
+            FSharpFunc<string, string> labelFunc = new ChartHelpers.PlotLabelFunc(rowLabel);
+            FastLineChart derivativesLine = FSharpChart.FastLine<double>(derivativeValues);
             derivativesLine.Name = labelFunc.Invoke("derivatives");
             // Derivatives are drawn green on the primary axis and weights blue on the secondary
             // axis. Neither axis range is fixed here, so each chart scales to its own data.
-            FastLineChart derivativesStyled = new ChartStyleExtensions().Style<FastLineChart>(FSharpOption<Color>.Some(Color.Green), (FSharpOption<Color>) null, FSharpOption<int>.Some(1)).Invoke(derivativesLine);
-            FastLineChart weightsLine = FSharpChart.FastLine<double>((IEnumerable<double>) weightValues);
+            FastLineChart derivativesStyled = new ChartStyleExtensions().Style<FastLineChart>(FSharpOption<Color>.Some(Color.Green), null, FSharpOption<int>.Some(1)).Invoke(derivativesLine);
+            FastLineChart weightsLine = FSharpChart.FastLine<double>(weightValues);
             weightsLine.Name = labelFunc.Invoke("weights");
-            FastLineChart weightsStyled = new ChartStyleExtensions().Style<FastLineChart>(FSharpOption<Color>.Some(Color.Blue), (FSharpOption<Color>) null, FSharpOption<int>.Some(1)).Invoke(weightsLine);
-            chart = FSharpChart.Combine((IEnumerable<GenericChart>) FSharpList<GenericChart>.Cons((GenericChart) derivativesStyled, FSharpList<GenericChart>.Cons((GenericChart) new ChartStyleExtensions().AxisType<FastLineChart>(FSharpOption<AxisType>.Some(AxisType.Secondary), (FSharpOption<AxisType>) null).Invoke(weightsStyled), FSharpList<GenericChart>.Empty)));
+            FastLineChart weightsStyled = new ChartStyleExtensions().Style<FastLineChart>(FSharpOption<Color>.Some(Color.Blue), null, FSharpOption<int>.Some(1)).Invoke(weightsLine);
+            chart = FSharpChart.Combine(FSharpList<GenericChart>.Cons(derivativesStyled, FSharpList<GenericChart>.Cons(new ChartStyleExtensions().AxisType<FastLineChart>(FSharpOption<AxisType>.Some(AxisType.Secondary), null).Invoke(weightsStyled), FSharpList<GenericChart>.Empty)));
           }
           catch (NullReferenceException)
           {
@@ -325,14 +324,14 @@ namespace GraphRendering
         }
         this.State = 3;
         LanguagePrimitives.IntrinsicFunctions.Dispose<IEnumerator<int>>(this.@enum);
-        this.@enum = (IEnumerator<int>) null;
-        this.current = (GenericChart) null;
+        this.@enum = null;
+        this.current = null;
         return 0;
       }
 
       public override void Close()
       {
-        Exception exception = (Exception) null;
+        Exception exception = null;
         while (this.State != 3)
         {
           try
@@ -343,7 +342,7 @@ namespace GraphRendering
               LanguagePrimitives.IntrinsicFunctions.Dispose<IEnumerator<int>>(this.@enum);
             }
             this.State = 3;
-            this.current = (GenericChart) null;
+            this.current = null;
           }
           catch (Exception ex)
           {

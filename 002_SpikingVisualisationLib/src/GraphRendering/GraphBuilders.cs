@@ -167,8 +167,7 @@ namespace GraphRendering
 
         /// <summary>
         /// Last stage of the curried show chain. It takes the links as an F# list and passes them
-        /// on as IEnumerable. The cast is only a reference conversion, since FSharpList implements
-        /// IEnumerable, so no copy is made.
+        /// on as IEnumerable, which FSharpList implements, so no copy is made.
         /// </summary>
         [Serializable]
         internal class BindLinks : FSharpFunc<FSharpList<FSharpList<Tuple<int, int>>>, Form>
@@ -183,7 +182,7 @@ namespace GraphRendering
 
             public override Form Invoke(FSharpList<FSharpList<Tuple<int, int>>> links)
             {
-                return this.NextStage.Invoke((IEnumerable<FSharpList<Tuple<int, int>>>)links);
+                return this.NextStage.Invoke(links);
             }
         }
 
@@ -419,7 +418,7 @@ namespace GraphRendering
 
             public override Unit Invoke(FSharpList<FSharpList<Tuple<int, int>>> links)
             {
-                return this.NextStage.Invoke((IEnumerable<FSharpList<Tuple<int, int>>>)links);
+                return this.NextStage.Invoke(links);
             }
         }
 
@@ -523,7 +522,7 @@ namespace GraphRendering
                 MSDN.FSharp.Charting.ChartTypes.FastLineChart styledChart;
                 // Points are plotted in list order, so a two-point list from the link builders
                 // draws one segment from the first endpoint to the second.
-                MSDN.FSharp.Charting.ChartTypes.FastLineChart chart = MSDN.FSharp.Charting.FSharpChart.FastLine<int, int>((IEnumerable<Tuple<int, int>>)line);
+                MSDN.FSharp.Charting.ChartTypes.FastLineChart chart = MSDN.FSharp.Charting.FSharpChart.FastLine<int, int>(line);
 
                 // Style arguments are line color green, no set border color, and a width of 1.
                 styledChart = new MSDN.FSharp.Charting.ChartStyleExtensions().Style<MSDN.FSharp.Charting.ChartTypes.FastLineChart>
@@ -557,7 +556,7 @@ namespace GraphRendering
             public override MSDN.FSharp.Charting.ChartTypes.GenericChart Invoke(FSharpList<Tuple<int, int>> line)
             {
                 MSDN.FSharp.Charting.ChartTypes.FastLineChart styledChart;
-                MSDN.FSharp.Charting.ChartTypes.FastLineChart chart = MSDN.FSharp.Charting.FSharpChart.FastLine<int, int>((IEnumerable<Tuple<int, int>>)line);
+                MSDN.FSharp.Charting.ChartTypes.FastLineChart chart = MSDN.FSharp.Charting.FSharpChart.FastLine<int, int>(line);
                 
                 styledChart = new MSDN.FSharp.Charting.ChartStyleExtensions().Style<MSDN.FSharp.Charting.ChartTypes.FastLineChart>
                               (
