@@ -167,7 +167,7 @@ namespace SpikingNeuronLib
             _Delay = (short)delay;
 
             // Derivative and the other members not set here keep their default of zero.
-            _Weight = (isExcitatory == true ? 6.0 : -5.0);
+            _Weight = (isExcitatory ? 6.0 : -5.0);
         }
 
         public Connection(int preNeuron, int postNeuron, int delay, double weight,

@@ -456,7 +456,7 @@ namespace SpikingNeuronLib
         {
             int
                 i,
-                t, tmp, idx;
+                t, synapsesPerDelay, idx;
             int
                 N = Ne + Ni;
             int[][]
@@ -475,13 +475,13 @@ namespace SpikingNeuronLib
                     // Integer division drops the remainder: M=100 and D=20 give 5 per delay and
                     // fill all slots, but M=50 and D=20 give 2 per delay and fill only 40, leaving
                     // 10 slots at 0.
-                    tmp = (M / D);
+                    synapsesPerDelay = (M / D);
                     for (t = 0; t < D; t++)
                     {
-                        for (idx = 0; idx < tmp; idx++)
+                        for (idx = 0; idx < synapsesPerDelay; idx++)
                         {
                             // Excitatory delays run from 1 to D ms in blocks of M/D.
-                            vect[t * tmp + idx] = t + 1;
+                            vect[t * synapsesPerDelay + idx] = t + 1;
                         }
                     }
                 }

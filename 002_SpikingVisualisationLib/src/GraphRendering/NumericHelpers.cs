@@ -14,7 +14,7 @@ namespace GraphRendering
         {
             // Tries 1, 10, 100, … and returns the largest strictly below value: 350 gives 100, 100
             // gives 10. At value ≤ 1 no power qualifies, and Last throws.
-            var powersOfTen = SeqModule.InitializeInfinite(FSharpFunc<int, double>.FromConverter(index => Math.Pow(10.0, (double)index)));
+            var powersOfTen = SeqModule.InitializeInfinite(FSharpFunc<int, double>.FromConverter(index => Math.Pow(10.0, index)));
             return SeqModule.Last(SeqModule.TakeWhile(FSharpFunc<double, bool>.FromConverter(power => power < value), powersOfTen));
         }
 

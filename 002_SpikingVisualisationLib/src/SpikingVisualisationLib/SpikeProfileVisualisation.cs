@@ -19,10 +19,10 @@ namespace SpikingVisualisationLib
         /// Application.Run blocks until the window closes and throws if this thread already runs a
         /// message loop.
         /// </summary>
-        public static void ShowSpikeRasterGroups <g>(string title, FSharpOption<Tuple<string, string>> savePath, IEnumerable<g> groups) 
-            where g : IEnumerable<Tuple<int, int>>
+        public static void ShowSpikeRasterGroups <TGroup>(string title, FSharpOption<Tuple<string, string>> savePath, IEnumerable<TGroup> groups) 
+            where TGroup : IEnumerable<Tuple<int, int>>
         {
-            var charts = FSharpChart.Combine(SeqModule.Map<g, GenericChart>(new ChartHelpers.FiringEventChart<g>(), groups));
+            var charts = FSharpChart.Combine(SeqModule.Map<TGroup, GenericChart>(new ChartHelpers.FiringEventChart<TGroup>(), groups));
             Application.Run(ChartWrapper.ShowChart(title, savePath, charts));
         }
 
