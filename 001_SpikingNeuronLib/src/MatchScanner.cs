@@ -81,11 +81,7 @@ namespace SpikingNeuronLib
 
 			Templates = new List<MatchTemplate>();
 
-			_readFileIndex = -1;
-			_writeFileIndex = -1;
-
-			_spikeRaster = new int[_numberOfNeurons, 2000];
-			_offset = 0;
+			Reset();
 		}
 
 		void InitScanner()
